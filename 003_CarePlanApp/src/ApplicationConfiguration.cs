@@ -10,7 +10,7 @@ namespace CarePlanApp
       Application.EnableVisualStyles();
       // Must run before the first window is created, or WinForms throws.
       Application.SetCompatibleTextRenderingDefault(false);
-      Application.SetHighDpiMode(HighDpiMode.SystemAware);
+      // Application.SetHighDpiMode(HighDpiMode.SystemAware); (net48 にはない)
     }
   }
 }

@@ -148,8 +148,7 @@ namespace CarePlanApp
                         dialog.Description = "保存先フォルダ選択";
                         dialog.RootFolder = Environment.SpecialFolder.MyDocuments;
                         dialog.ShowNewFolderButton = true;
-                        dialog.UseDescriptionForTitle = true;
-                        dialog.InitialDirectory = SelectedFolder;
+                        dialog.SelectedPath = SelectedFolder;
                         if (dialog.ShowDialog(MainForm.Current) == System.Windows.Forms.DialogResult.OK)
                         {
                             SelectedFolder = dialog.SelectedPath;

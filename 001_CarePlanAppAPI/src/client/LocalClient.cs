@@ -111,7 +111,7 @@ namespace CarePlanAppAPI.client
         /// </summary>
         /// <param name="method">呼び出しメソッド名</param>
         /// <returns>メソッドコールの戻り状態</returns>
-        public Response RemoteInvoke(string method, object[] args = null)
+        public Response RemoteInvoke(string method, params object[] args)
         {
             try
             {

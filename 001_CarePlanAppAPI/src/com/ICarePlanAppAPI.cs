@@ -10,7 +10,7 @@ namespace CarePlanAppAPI.com
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface ICarePlanAppAPI
     {
-        private const string IID = "9C326B84-D735-44C3-97E1-AB71CE003872";
+        // private const string IID = "9C326B84-D735-44C3-97E1-AB71CE003872"; (net48 では interface に定数を置けない)
 
         /// <summary>
         /// データ送信機能

@@ -23,7 +23,6 @@ using System.Web;
 using static System.Windows.Forms.DataFormats;
 using System.Text.RegularExpressions;
 using System.Text.Encodings.Web;
-using System.Runtime.Intrinsics.Arm;
 using NLog;
 using System.Media;
 using static CarePlanAppCommon.util.NLoggerEx;

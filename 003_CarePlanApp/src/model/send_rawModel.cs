@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
-using System.Reflection.PortableExecutable;
 using System.Security.Policy;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;

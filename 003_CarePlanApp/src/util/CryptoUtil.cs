@@ -216,7 +216,7 @@ namespace CarePlanApp.util
             // Both ends of the validity period are inclusive. NotBefore and NotAfter are local
             // times, like DateTime.Now. Results are sorted by serial number parsed as hexadecimal,
             // descending. No match gives an empty list.
-            return (from cert in store.Certificates
+            return (from X509Certificate2 cert in store.Certificates
                     where cert.HasPrivateKey   // 秘密鍵が利用できる
                      && 0 >= cert.NotBefore.CompareTo(now)     // 有効期間開始日が現在時刻よりも過去の日付
                     && cert.NotAfter.CompareTo(now) >= 0     // 有効期間終了日が現在時刻よりも未来の日付
@@ -239,7 +239,7 @@ namespace CarePlanApp.util
                     /// OID.0.9.2342.19200300.100.1.1の値が入っている
                     @"(OID\.0\.9\.2342\.19200300\.100\.1\.1|.+, OID\.0\.9\.2342\.19200300\.100\.1\.1)=([0-9a-zA-Z]{10})(|, .+)");
             using var store = X509Store;
-            return (from cert in store.Certificates
+            return (from X509Certificate2 cert in store.Certificates
                     where cert.HasPrivateKey   // 秘密鍵が利用できる
                      && subjectDNPattern.IsMatch(cert.Subject)     // 識別名（DN：Distinguished Name）がCarePlanJigyousho（居宅）、またはKaigoJigyousho（介護保険施設等）で始まる
                      && subjectOIDPattern.IsMatch(cert.Subject)     // OID.0.9.2342.19200300.100.1.1の値が入っている

@@ -116,7 +116,7 @@ namespace CarePlanApp.web {
 			_pushed = true;
 		}
 
-		public void Cleanup(NLog.ILogger log, NLoggerEx.CallerInfo? callerInfo) {
+		public void Cleanup(NLog.ILogger log, NLoggerEx.CallerInfo? callerInfo = null) {
 			// Only the context that owns the connection outside any transaction closes it; pending
 			// work is rolled back first.
 			if (transactionStackCount == 0 && Connection != null) {

@@ -3,7 +3,6 @@ using CarePlanApp.model;
 using CarePlanApp.util;
 using CarePlanApp.web;
 using CarePlanAppCommon;
-using System.Formats.Asn1;
 using System.IO;
 using System.Runtime.InteropServices.ComTypes;
 

@@ -4,7 +4,6 @@ using CarePlanApp.util;
 using CarePlanApp.web;
 using CarePlanAppCommon;
 using System.Collections.Generic;
-using System.Formats.Asn1;
 
 namespace CarePlanApp.batch.B0032
 {

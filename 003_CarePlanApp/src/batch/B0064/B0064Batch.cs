@@ -5,7 +5,6 @@ using System.Configuration.Internal;
 using System.Text.RegularExpressions;
 using System.Xml.Schema;
 using model;
-using model.mapper;
 using BatchError = CarePlanAppCommon.batch.BatchError;
 using DigitalCertificatesData = model.DigitalCertificatesData;
 

@@ -10,7 +10,6 @@ using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Unicode;
-using static CarePlanApp.api.SyncAPI;
 using static CarePlanApp.batch.B0072.B0072Batch;
 using BatchError = CarePlanAppCommon.batch.BatchError;
 using File = System.IO.File;

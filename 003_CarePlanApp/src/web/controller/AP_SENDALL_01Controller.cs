@@ -1,0 +1,73 @@
+using CarePlanApp.util;
+
+namespace CarePlanApp.web.controller
+{
+  /// <summary>
+  /// 一括送信
+  /// </summary>
+  [
+    Controller,
+    View("AP_SENDALL_01")
+  ]
+  public class AP_SENDALL_01Controller : BaseController
+  {
+    /// <summary>
+    /// 送信ID単位の作業ディレクトリを置く一括送信の作業ディレクトリ
+    /// </summary>
+    public static string? WorkDirectory { get; set; }
+
+    /// <summary>
+    /// 一時ファイルの作業ディレクトリ (B0042)
+    /// </summary>
+    public static string? WorkDirectory2 { get; set; }
+
+    /// <summary>
+    /// 送信IDの作業ディレクトリ (作成はしない)
+    /// </summary>
+    public static string GetWorkDirectory(string 送信ID)
+    {
+      PrepareWorkDirectoryIfNeeded();
+      return Path.Combine(WorkDirectory!, 送信ID);
+    }
+
+    /// <summary>
+    /// 送信IDの作業ディレクトリを削除する
+    /// </summary>
+    public static void DeleteWorkDirectory(string 送信ID)
+    {
+      var dir = GetWorkDirectory(送信ID);
+      if (Directory.Exists(dir))
+      {
+        Directory.Delete(dir, true);
+      }
+    }
+
+    /// <summary>
+    /// 作業ディレクトリがなければ作成する (ログアウトまで残す)
+    /// </summary>
+    public static void PrepareWorkDirectoryIfNeeded()
+    {
+      if (WorkDirectory == null || !Directory.Exists(WorkDirectory))
+      {
+        WorkDirectory = WorkFile.CreateDirectory();
+        WorkFile.Unmanage(WorkDirectory);
+      }
+      if (WorkDirectory2 == null || !Directory.Exists(WorkDirectory2))
+      {
+        WorkDirectory2 = WorkFile.CreateDirectory();
+        WorkFile.Unmanage(WorkDirectory2);
+      }
+    }
+
+    /// <summary>
+    /// 一括送信
+    /// </summary>
+    [RequestMapping("AP_SENDALL_01")]
+    public ModelAndView index()
+    {
+      this.ScreenChangeLog("AP-SENDALL-01");
+      PrepareWorkDirectoryIfNeeded();
+      return new ModelAndView();
+    }
+  }
+}
