@@ -2,6 +2,7 @@
 // of its page. When WEBVIEW2_USER_SCRIPT names a JavaScript file, it is run once in the first view
 // that becomes visible, after its page has loaded, as a script of that page.
 using System.ComponentModel;
+using System.Drawing;
 using Microsoft.Web.WebView2.Core;
 
 namespace Microsoft.Web.WebView2.WinForms
@@ -9,7 +10,7 @@ namespace Microsoft.Web.WebView2.WinForms
     public class WebView2 : Control, ISupportInitialize
     {
         private static bool userScriptRun;
-        private readonly TextBox text = new() { Multiline = true, ReadOnly = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Vertical, BorderStyle = BorderStyle.None };
+        private string text = string.Empty;
         private Uri? source;
         private bool loaded;
 
@@ -23,7 +24,9 @@ namespace Microsoft.Web.WebView2.WinForms
 
         public WebView2()
         {
-            Controls.Add(text);
+            BackColor = Color.White;
+            Font = new Font(FontFamily.GenericSansSerif, 14F);
+            SetStyle(ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer, true);
         }
 
         public Uri? Source
@@ -56,7 +59,16 @@ namespace Microsoft.Web.WebView2.WinForms
 
         internal void ShowText(string page)
         {
-            text.Text = page;
+            text = page;
+            Invalidate();
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            var bounds = ClientRectangle;
+            bounds.Inflate(-16, -16);
+            e.Graphics.DrawString(text, Font, Brushes.Black, bounds);
         }
 
         internal void OnNavigationCompleted(CoreWebView2NavigationCompletedEventArgs e)

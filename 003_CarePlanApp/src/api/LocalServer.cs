@@ -68,7 +68,7 @@ namespace CarePlanApp.api {
                 certStream.Read(certData);
                 // Only the raw bytes are kept; clients are accepted by exact byte comparison with
                 // this one certificate, not by chain building.
-                this.clientCert = new X509Certificate2(certData, "<certificate-password>").RawData;
+                this.clientCert = new X509Certificate2(certData, "CLIENT_CERT_PASSWORD").RawData;
             }
 
             // Startup is deferred to the first idle event so MainForm.Current exists before the
