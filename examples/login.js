@@ -9,4 +9,6 @@ if (login('user01', 'password')) {
 }
 console.log('[wrong password] ' + login('user01', 'wrong'));
 console.log('[ERR-0001-0001] ' + nativeAPI.GetErrorMessage('ERR-0001-0001'));
+// CSV version of a file handed over as Base64 ("1.0,x" and a line break)
+console.log('[CSV version] ' + nativeAPI.AP_FC007_CSVバージョン取得('sample.csv', 'MS4wLHgNCg=='));
 nativeAPI.Exit();
