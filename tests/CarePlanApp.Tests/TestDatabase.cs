@@ -26,7 +26,7 @@ public sealed class TestDatabase : IDisposable
         {
             connection.Open();
             using var command = connection.CreateCommand();
-            command.CommandText = System.IO.File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setup", "schema.sql"));
+            command.CommandText = System.IO.File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(TestDatabase).Assembly.Location)!, "setup", "schema.sql"));
             command.ExecuteNonQuery();
         }
         DAOUtil.DatabaseFile = File;

@@ -55,9 +55,6 @@ namespace CarePlanApp.batch.B0059
         /// </summary>
         public async Task<string> 連携データ受信(DraftDataInfo 下書き情報)
         {
-            context.Push();
-            BeginLog();
-
             // 送信先事業所番号のチェック
             if (string.IsNullOrEmpty(下書き情報.send_to_office_number))
             {
@@ -69,6 +66,10 @@ namespace CarePlanApp.batch.B0059
             {
                 throw new BatchError("ERR-0012-0002");
             }
+
+            // The context is pushed only past the checks, as only the finally below pops it.
+            context.Push();
+            BeginLog();
 
             string 一時フォルダ = WorkFile.CreateDirectory();
             List<string> 添付ファイル名List = new List<string>();
