@@ -1,4 +1,5 @@
 using CarePlanApp.batch.B0027;
+using CarePlanApp.batch.B0028;
 using NLog;
 
 namespace CarePlanApp.web.controller
@@ -16,7 +17,7 @@ namespace CarePlanApp.web.controller
     /// 受信
     /// </summary>
     [RequestMapping("AP_RECEIVE_01")]
-    public ModelAndView index()
+    public ModelAndView index(WebRequest request)
     {
       this.ScreenChangeLog("AP-RECEIVE-01");
 
@@ -29,6 +30,14 @@ namespace CarePlanApp.web.controller
           //最終受信日※ローカルより取得
           var dataList = batch.ローカル受信データ一覧取得();
           ret.addObject("ReceiveDataInfoList", dataList);
+          var 受信ID = request?.Parameters["受信ID"];
+          if (!string.IsNullOrEmpty(受信ID))
+          {
+            using (var detail = new B0028Batch())
+            {
+              ret.addObject("ReceiveDataInfo", detail.ローカル受信データ詳細取得(受信ID));
+            }
+          }
         }
         catch (Exception ex)
         {
