@@ -194,6 +194,15 @@ namespace Microsoft.Web.WebView2.Core
                 jint.Execute($"chrome.webview.hostObjects.sync['{hostObject.Key}'] = chrome.webview.hostObjects['{hostObject.Key}'] = __host;");
             }
             jint.SetValue("location", new Location(this));
+            // fetch(url, {method, body}): the request goes through WebResourceRequested like the
+            // page's own; the promise gives {status, ok, text()}.
+            jint.SetValue("__fetch", new Func<string, string, string?, object[]>((url, method, body) =>
+            {
+                var response = Request(new Uri(new Uri(Source), url).AbsoluteUri, CoreWebView2WebResourceContext.Fetch, method, body);
+                return new object[] { response?.StatusCode ?? 0, ReadText(response) };
+            }));
+            jint.Execute("function fetch(url, options) { options = options || {}; var r = __fetch(String(url), options.method || 'GET', options.body == null ? null : String(options.body));"
+                + " return Promise.resolve({ status: r[0], ok: r[0] >= 200 && r[0] < 300, text: function () { return Promise.resolve(r[1]); } }); }");
             return jint;
         }
 
@@ -208,9 +217,15 @@ namespace Microsoft.Web.WebView2.Core
 #pragma warning restore IDE1006
         }
 
-        private CoreWebView2WebResourceResponse? Request(string uri, CoreWebView2WebResourceContext resourceContext)
+        private CoreWebView2WebResourceResponse? Request(string uri, CoreWebView2WebResourceContext resourceContext, string method = "GET", string? body = null)
         {
-            var args = new CoreWebView2WebResourceRequestedEventArgs(new CoreWebView2WebResourceRequest { Uri = uri }, resourceContext);
+            var request = new CoreWebView2WebResourceRequest { Uri = uri, Method = method };
+            if (body != null)
+            {
+                request.Content = new MemoryStream(Encoding.UTF8.GetBytes(body));
+                request.Headers.Add(new KeyValuePair<string, string>("Content-Type", "application/x-www-form-urlencoded"));
+            }
+            var args = new CoreWebView2WebResourceRequestedEventArgs(request, resourceContext);
             if (filters.Count > 0)
             {
                 WebResourceRequested?.Invoke(this, args);

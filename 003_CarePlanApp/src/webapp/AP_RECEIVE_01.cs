@@ -34,7 +34,9 @@ namespace CarePlanApp.webapp
                 WriteListText(string.Join(", ", data.ReceiveItemDataInfoList.Select(item => item.FILE_NAME)), 60);
                 Write("</td><td>");
                 Write(data.OPEN_FLAG == 1 ? "済" : "未");
-                Write("</td></tr>\n");
+                Write("</td><td><form method=\"post\" action=\"AP_RECEIVE_01\"><input type=\"hidden\" name=\"受信ID\" value=\"");
+                WriteText(data.RECEIVE_ID);
+                Write("\"><button>詳細</button></form></td></tr>\n");
             }
             Write("</table>\n");
             if (ReceiveDataInfo != null)

@@ -32,7 +32,9 @@ namespace CarePlanApp.webapp
                 WriteListText(data.SEND_TO_OFFICE_ID + " " + data.SEND_TO_OFFICE_NAME, 40);
                 Write("</td><td>");
                 WriteListText(string.Join(", ", data.SendDataItemInfoList.Select(item => item.FILE_NAME)), 60);
-                Write("</td></tr>\n");
+                Write("</td><td><form method=\"post\" action=\"AP_SEND_01\"><input type=\"hidden\" name=\"送信ID\" value=\"");
+                WriteText(data.DRAFT_ID);
+                Write("\"><button>詳細</button></form></td></tr>\n");
             }
             Write("</table>\n");
             if (SendDataInfo != null)
