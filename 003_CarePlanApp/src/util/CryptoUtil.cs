@@ -208,10 +208,10 @@ namespace CarePlanApp.util
                     @".+, OU=(CarePlanJigyousho|KaigoJigyousho), .+");
             // Group 2 is the 10 letters or digits after the OID and is compared with
             // office_number. For "CN=x, OID.0.9.2342.19200300.100.1.1=AB12345678, O=y" it is
-            // "AB12345678".
+            // "AB12345678". Mono writes the same attribute as "UID=AB12345678".
             var subjectOIDPattern = new Regex(
                     /// OID.0.9.2342.19200300.100.1.1の値が入っている
-                    @"(OID\.0\.9\.2342\.19200300\.100\.1\.1|.+, OID\.0\.9\.2342\.19200300\.100\.1\.1)=([0-9a-zA-Z]{10})(|, .+)");
+                    @"((?:OID\.0\.9\.2342\.19200300\.100\.1\.1|UID)|.+, (?:OID\.0\.9\.2342\.19200300\.100\.1\.1|UID))=([0-9a-zA-Z]{10})(|, .+)");
             using var store = X509Store;
             // Both ends of the validity period are inclusive. NotBefore and NotAfter are local
             // times, like DateTime.Now. Results are sorted by serial number parsed as hexadecimal,
@@ -237,7 +237,7 @@ namespace CarePlanApp.util
                     @".+, OU=(CarePlanJigyousho|KaigoJigyousho), .+");
             var subjectOIDPattern = new Regex(
                     /// OID.0.9.2342.19200300.100.1.1の値が入っている
-                    @"(OID\.0\.9\.2342\.19200300\.100\.1\.1|.+, OID\.0\.9\.2342\.19200300\.100\.1\.1)=([0-9a-zA-Z]{10})(|, .+)");
+                    @"((?:OID\.0\.9\.2342\.19200300\.100\.1\.1|UID)|.+, (?:OID\.0\.9\.2342\.19200300\.100\.1\.1|UID))=([0-9a-zA-Z]{10})(|, .+)");
             using var store = X509Store;
             return (from X509Certificate2 cert in store.Certificates
                     where cert.HasPrivateKey   // 秘密鍵が利用できる

@@ -39,7 +39,7 @@ namespace CarePlanApp.batch.B0064
             var clientCert = certificates[0];
 
             // 引数で受け取った事業所番号を証明書から取得した事業所番号で上書き
-            var regex = new Regex(@"(OID\.0\.9\.2342\.19200300\.100\.1\.1|.+, OID\.0\.9\.2342\.19200300\.100\.1\.1)=([0-9a-zA-Z]{10})(|, .+)");
+            var regex = new Regex(@"((?:OID\.0\.9\.2342\.19200300\.100\.1\.1|UID)|.+, (?:OID\.0\.9\.2342\.19200300\.100\.1\.1|UID))=([0-9a-zA-Z]{10})(|, .+)");
             事業所番号 = regex.Match(clientCert.Subject).Groups[2].Value;
             証明書情報.OFFICE_NUMBER = 事業所番号;
 
