@@ -8,14 +8,18 @@ var MessageBox = {
     }
 };
 
-// 例外のメッセージ (BatchError はエラーコードのメッセージ) を返す
+// 例外のメッセージ (BatchError はエラーコードのメッセージか、その ErrorMessage) を返す
 function errorMessage(error) {
     var text = String(error && error.message || error);
-    var code = /"Code":"([^"]+)"/.exec(text);
-    if (!code) {
+    var batchError = /BatchError:(\{.*\})/.exec(text);
+    if (!batchError) {
         return text;
     }
-    var message = JSON.parse(nativeAPI.GetErrorMessage(code[1]));
+    var detail = JSON.parse(batchError[1]);
+    if (!detail.Code) {
+        return detail.ErrorMessage;
+    }
+    var message = JSON.parse(nativeAPI.GetErrorMessage(detail.Code));
     return message.メインメッセージ + ' ' + message.サブメッセージ;
 }
 
