@@ -611,7 +611,7 @@ namespace CarePlanApp
             return CarePlanApp.util.HTMLUtil.EscapeEllipsisMiddleForFileName(filename);
         }
 
-        private string? SourceAbsolutePath => _webView.Source.AbsolutePath.ToString();
+        private string? SourceAbsolutePath => _webView?.Source?.AbsolutePath.ToString();
 
         public string? ViewName { get; set; }
 
@@ -621,7 +621,7 @@ namespace CarePlanApp
             string view;
             if (path != "/")
             {
-                view = path.Replace('/', '.');
+                view = path?.Replace('/', '.') ?? string.Empty;
             }
             else
             {
@@ -917,8 +917,8 @@ namespace CarePlanApp
             private readonly ILogger log = NLogAdapter.GetCurrentClassLogger();
             public void Intercept(IInvocation invocation)
             {
-                _ = WebRequestContext.Current;
-                var newContext = WebRequestContext.Create();
+                // A copy of the current context shares a transaction the page has begun.
+                var newContext = WebRequestContext.Current?.Duplicate() ?? WebRequestContext.Create();
                 newContext.WebView = ((NativeAPI)invocation.InvocationTarget)._webView;
                 try
                 {

@@ -74,7 +74,8 @@ namespace CarePlanApp.util
             using (var graphics = CreateGraphics())
             {
                 dpiX = graphics.DpiX;
-                realWidth += new VisualStyleRenderer(VisualStyleElement.Window.CloseButton.Normal)
+                // Without visual styles (Mono) the close button's width comes from SystemInformation.
+                realWidth += !VisualStyleRenderer.IsSupported ? SystemInformation.CaptionButtonSize.Width : new VisualStyleRenderer(VisualStyleElement.Window.CloseButton.Normal)
                     .GetPartSize(graphics, ThemeSizeType.True).Width;
             }
             realWidth += TextRenderer.MeasureText(Text + "Ｗ", SystemFonts.CaptionFont).Width;
@@ -145,6 +146,8 @@ namespace CarePlanApp.util
 
         private void ErrorMessageBox_Shown(object sender, EventArgs e)
         {
+            // Mono sizes the split panels only once the dialog is shown.
+            RecalcSize();
             btnOK.Focus();
             MessageBeep(MB_ICONERROR);
         }
