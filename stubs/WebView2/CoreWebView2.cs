@@ -213,7 +213,6 @@ namespace Microsoft.Web.WebView2.Core
             internal Location(CoreWebView2 view) { this.view = view; }
 #pragma warning disable IDE1006
             public string href { get => view.Source; set => view.Navigate(new Uri(new Uri(view.Source), value).AbsoluteUri); }
-            public string pathname => new Uri(view.Source).AbsolutePath;
 #pragma warning restore IDE1006
         }
 

@@ -19,6 +19,38 @@ namespace CarePlanApp.webapp
         /// <summary>一覧表示用に省略・エスケープして書き出す</summary>
         protected void WriteListText(string? value, int len) => WriteText(HTMLUtil.EscapeForListTable(value ?? string.Empty, len, len));
 
+        /// <summary>一覧の行: 各列と、その行の詳細を表示する送信ボタン</summary>
+        protected void WriteRow(string screen, string idName, string id, params (string? Text, int Length)[] cells)
+        {
+            Write("<tr><td>");
+            WriteText(id);
+            foreach (var (text, length) in cells)
+            {
+                Write("</td><td>");
+                WriteListText(text, length);
+            }
+            Write($"</td><td><form method=\"post\" action=\"{screen}\"><input type=\"hidden\" name=\"{idName}\" value=\"");
+            WriteText(id);
+            Write("\"><button>詳細</button></form></td></tr>\n");
+        }
+
+        /// <summary>詳細: ID、メッセージとファイル名</summary>
+        protected void WriteDetail(string title, string idName, string? id, string? messages, IEnumerable<string> fileNames)
+        {
+            Write($"<h2>{title}</h2>\n<p>{idName} ");
+            WriteText(id);
+            Write("</p>\n<p>メッセージ ");
+            WriteText(messages);
+            Write("</p>\n<ul>\n");
+            foreach (var fileName in fileNames)
+            {
+                Write("<li>");
+                WriteText(fileName);
+                Write("</li>\n");
+            }
+            Write("</ul>\n");
+        }
+
         protected void Begin(string title)
         {
             Write($"<!DOCTYPE html>\n<html lang=\"ja\">\n<head>\n<meta charset=\"utf-8\">\n<title>{HTMLUtil.EscapeHtml(title)}</title>\n<script src=\"js/common.js\"></script>\n</head>\n<body>\n<h1>{HTMLUtil.EscapeHtml(title)}</h1>\n");
