@@ -6,7 +6,6 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using Jint;
-using Jint.Native;
 
 namespace Microsoft.Web.WebView2.Core
 {
@@ -85,21 +84,15 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2InitializationCompletedEventArgs : EventArgs
     {
-        public bool IsSuccess { get; } = true;
-        public Exception? InitializationException { get; }
     }
 
     public class CoreWebView2NavigationCompletedEventArgs : EventArgs
     {
-        public bool IsSuccess { get; internal set; }
         public int HttpStatusCode { get; internal set; }
     }
 
     public class CoreWebView2DownloadStartingEventArgs : EventArgs
     {
-        public bool Cancel { get; set; }
-        public bool Handled { get; set; }
-        public string ResultFilePath { get; set; } = string.Empty;
     }
 
     public class CoreWebView2Settings
@@ -269,7 +262,7 @@ namespace Microsoft.Web.WebView2.Core
                     Evaluate(code);
                 }
             }
-            owner.OnNavigationCompleted(new CoreWebView2NavigationCompletedEventArgs { IsSuccess = status == 200, HttpStatusCode = status });
+            owner.OnNavigationCompleted(new CoreWebView2NavigationCompletedEventArgs { HttpStatusCode = status });
         }
     }
 }
