@@ -876,6 +876,12 @@ namespace CarePlanApp
 
         public virtual void OpenURL(string url)
         {
+            // Mono's shell execute cannot hand a URL to the desktop; xdg-open does.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + url + "\"") { UseShellExecute = false });
+                return;
+            }
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo()
             {
                 FileName = url,

@@ -34,7 +34,9 @@ public sealed class SendScreenTests : IDisposable
     {
         Open("/AP_SEND_01");
         var api = db.NativeAPI;
+        var previous = AP_SEND_01Controller.WorkDirectory!;
         api.B0048_添付ファイルクリア();
+        Assert.False(Directory.Exists(previous));
         api.B0033_添付ファイル登録(Plan1, Base64("1.0,a\r\n"));
         api.B0033_添付ファイル登録("note.pdf", Base64("note"));
         Assert.Equal(11L, api.B0033_合計サイズ取得());
@@ -48,6 +50,30 @@ public sealed class SendScreenTests : IDisposable
 
         api.B0052_下書き削除(api.下書きID);
         Assert.Equal("[]", api.B0030(string.Empty));
+    }
+
+    [Fact]
+    public void DraftAttachmentsAreWrittenIntoASendIdsFolder()
+    {
+        Open("/AP_SEND_01");
+        var api = db.NativeAPI;
+        api.B0033_添付ファイル登録(Plan1, Base64("1.0,a\r\n"));
+        api.B0033_添付ファイル登録("memo.txt", Base64("memo"));
+        api.B0035("", "0987654321", Plan1 + ",memo.txt", "");
+
+        Open("/AP_SENDALL_01");
+        var folder = api.B0073_添付ファイル出力先変更("S7");
+        try
+        {
+            var items = JsonSerializer.Deserialize<SendDataInfo>(api.B0073_B0029実行(api.下書きID))!.SendDataItemInfoList;
+            Assert.Equal(AP_SENDALL_01Controller.GetWorkDirectory("S7"), folder);
+            Assert.Equal([(Plan1, "1.0", 7L), ("memo.txt", "", 4L)], items.Select(item => (item.FILE_NAME, item.CSVバージョン, item.ファイルサイズ)));
+            Assert.Equal("memo", File.ReadAllText(Path.Combine(folder, "memo.txt")));
+        }
+        finally
+        {
+            api.B0073_添付ファイル出力先復元();
+        }
     }
 
     [Fact]
@@ -87,16 +113,16 @@ public sealed class SendScreenTests : IDisposable
         Assert.Equal(Path.Combine(AP_SENDALL_01Controller.GetWorkDirectory("S1"), Plan1), file);
         var copy = api.B0045_添付ファイル登録("S2", file);
         Assert.True(File.Exists(copy) && File.Exists(file));
+        var unregistered = api.B0042_一時ファイル作成("memo.txt", Base64("memo"));
         api.B0042_一時ファイル削除();
-        Assert.Empty(Directory.GetFiles(AP_SENDALL_01Controller.WorkDirectory2!));
+        Assert.False(File.Exists(unregistered));
 
         api.一括送信_送信ID単位_ワークディレクトリ削除("S1");
         Assert.False(File.Exists(file));
         Assert.True(File.Exists(copy));
 
         api.ワークディレクトリ削除();
-        Assert.Null(AP_SENDALL_01Controller.WorkDirectory);
-        Assert.Null(AP_SENDALL_02Controller.WorkDirectory);
+        Assert.False(File.Exists(copy) || File.Exists(temporary));
     }
 
     [Fact]

@@ -23,9 +23,10 @@ namespace CarePlanApp.util
 
         public static Stream? GetStreamNullable(this DbDataReader reader, string name)
         {
-            // Matches the column name exactly (case-sensitive) and throws if no column has that
-            // name; a missing ordinal becomes -1, which IsDBNull rejects.
-            var ordinal = reader.GetColumnSchema().Where(column => column.ColumnName == name).First().ColumnOrdinal ?? -1;
+            // Matches the column name exactly (case-sensitive) through the reader's own column
+            // names, as not every provider's reader gives a column schema; throws if no column has
+            // that name.
+            var ordinal = Enumerable.Range(0, reader.FieldCount).First(i => reader.GetName(i) == name);
 
             if (reader.IsDBNull(ordinal))
             {

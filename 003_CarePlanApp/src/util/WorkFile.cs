@@ -93,6 +93,26 @@ public static class WorkFile
         });
     }
     /// <summary>
+    /// 作業ディレクトリを差し替え、置き換えたディレクトリを削除する
+    /// (Unmanage したディレクトリを持つプロパティの setter から呼ぶ)
+    /// </summary>
+    public static void ReplaceDirectory(ref string? directory, string? value)
+    {
+        if (directory != value && !string.IsNullOrEmpty(directory) && Directory.Exists(directory))
+        {
+            try
+            {
+                Directory.Delete(directory, true);
+            }
+            catch (Exception ex)
+            {
+                log.Warn("failed to delete work directory. " + directory + " " + ex.Message);
+            }
+        }
+        directory = value;
+    }
+
+    /// <summary>
     /// 登録したワークファイルを削除
     /// </summary>
     public static void DeleteAll(WebRequestContext context)

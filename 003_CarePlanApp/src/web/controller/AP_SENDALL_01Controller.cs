@@ -14,12 +14,14 @@ namespace CarePlanApp.web.controller
     /// <summary>
     /// 送信ID単位の作業ディレクトリを置く一括送信の作業ディレクトリ
     /// </summary>
-    public static string? WorkDirectory { get; set; }
+    public static string? WorkDirectory { get => _workDirectory; set => WorkFile.ReplaceDirectory(ref _workDirectory, value); }
+    private static string? _workDirectory;
 
     /// <summary>
     /// 一時ファイルの作業ディレクトリ (B0042)
     /// </summary>
-    public static string? WorkDirectory2 { get; set; }
+    public static string? WorkDirectory2 { get => _workDirectory2; set => WorkFile.ReplaceDirectory(ref _workDirectory2, value); }
+    private static string? _workDirectory2;
 
     /// <summary>
     /// 送信IDの作業ディレクトリ (作成はしない)
@@ -43,7 +45,7 @@ namespace CarePlanApp.web.controller
     }
 
     /// <summary>
-    /// 作業ディレクトリがなければ作成する (ログアウトまで残す)
+    /// 作業ディレクトリがなければ作成する (置き換えるか ワークディレクトリ削除 まで残す)
     /// </summary>
     public static void PrepareWorkDirectoryIfNeeded()
     {

@@ -14,12 +14,14 @@ namespace CarePlanApp.web.controller
     /// <summary>
     /// 送信対象ファイルの作業ディレクトリ (B0043 添付ファイル登録)
     /// </summary>
-    public static string? WorkDirectory { get; set; }
+    public static string? WorkDirectory { get => _workDirectory; set => WorkFile.ReplaceDirectory(ref _workDirectory, value); }
+    private static string? _workDirectory;
 
     /// <summary>
     /// 一時ファイルの作業ディレクトリ (B0043 一時ファイル作成)
     /// </summary>
-    public static string? WorkDirectory2 { get; set; }
+    public static string? WorkDirectory2 { get => _workDirectory2; set => WorkFile.ReplaceDirectory(ref _workDirectory2, value); }
+    private static string? _workDirectory2;
 
     /// <summary>
     /// 一括送信編集
@@ -28,7 +30,8 @@ namespace CarePlanApp.web.controller
     public ModelAndView index()
     {
       this.ScreenChangeLog("AP-SENDALL-02");
-      // Each opening of the screen starts with an empty folder that is kept until logout.
+      // Each opening of the screen starts with an empty folder; the setter deletes the one it
+      // replaces, and ワークディレクトリ削除 deletes the last.
       WorkDirectory = WorkFile.CreateDirectory();
       WorkFile.Unmanage(WorkDirectory);
       return new ModelAndView();

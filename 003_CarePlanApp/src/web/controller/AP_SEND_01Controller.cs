@@ -16,7 +16,8 @@ namespace CarePlanApp.web.controller
     /// <summary>
     /// 添付ファイルの作業ディレクトリ (B0048 で作り直す)
     /// </summary>
-    public static string? WorkDirectory { get; set; }
+    public static string? WorkDirectory { get => _workDirectory; set => WorkFile.ReplaceDirectory(ref _workDirectory, value); }
+    private static string? _workDirectory;
 
     /// <summary>
     /// 送信
@@ -26,7 +27,8 @@ namespace CarePlanApp.web.controller
     {
       this.ScreenChangeLog("AP-SEND-01");
 
-      // The folder outlives the request, so attachments stay until cleared or logged out.
+      // The folder outlives the request, so attachments stay until B0048 replaces the folder or
+      // ワークディレクトリ削除 deletes it.
       if (WorkDirectory == null)
       {
         WorkDirectory = WorkFile.CreateDirectory();
