@@ -153,7 +153,9 @@ public sealed class LocalApiTests : IDisposable
         Assert.Equal("HTTP/1.1 405 HTTP method is incorrect.", Run(() => Raw("GET /api HTTP/1.1\r\n\r\n")));
         Assert.Equal("HTTP/1.1 411 Content-Length does not exist.", Run(() => Raw($"POST /api HTTP/1.1\r\nContent-Type: application/json; charset=utf-8\r\nX-Content-Count: {body.Length}\r\n\r\n{body}")));
         Assert.Equal("HTTP/1.1 400 Content-Type is incorrect.", Run(() => Raw($"POST /api HTTP/1.1\r\nContent-Type: text/plain\r\nContent-Length: {body.Length}\r\nX-Content-Count: {body.Length}\r\n\r\n{body}")));
-        Assert.ThrowsAny<Exception>(() => Run(() => Raw("POST /api HTTP/1.1\r\n\r\n", clientCertificate: false)));
+        // without a client certificate the server closes the connection in the handshake
+        var refused = Assert.Throws<AggregateException>(() => Run(() => Raw("POST /api HTTP/1.1\r\n\r\n", clientCertificate: false)));
+        Assert.Equal("Remote prematurely closed connection.", Assert.IsType<IOException>(refused.InnerException).Message);
     }
 
     [Fact]

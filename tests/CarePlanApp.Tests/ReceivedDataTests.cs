@@ -32,6 +32,7 @@ public sealed class ReceivedDataTests : IDisposable
 
         // any result other than OK is refused and changes nothing
         Assert.Equal("ERR-0006-0004", Assert.Throws<BatchError>(() => Api.B0012_受信結果情報判定("[{\"receive_id\":\"R1\",\"result\":\"OK\"},{\"receive_id\":\"R2\",\"result\":\"ERROR\"}]")).Code);
+        Assert.Equal("{\"receive_id\":[\"R1\",\"R2\"]}", Api.B0012_開封済み受信IDリスト取得());
         Api.B0012_受信結果情報判定(Results(["R1"]));
         Assert.Equal("{\"receive_id\":[\"R2\"]}", Api.B0012_開封済み受信IDリスト取得());
 
@@ -113,6 +114,7 @@ public sealed class ReceivedDataTests : IDisposable
         Api.B0040_Zipファイル解凍(Convert.ToBase64String(zip.ToArray()));
         Api.事業所マスタデータ削除();
         Assert.Equal(string.Empty, Api.事業所名称取得("0987654321"));
+        Api.B0040_Zipファイル解凍(Convert.ToBase64String(zip.ToArray()));
         Api.B0040_Zipファイル解凍(null!);
         Assert.Equal(string.Empty, Api.事業所名称取得("0987654321"));
     }
