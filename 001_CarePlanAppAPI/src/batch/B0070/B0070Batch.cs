@@ -252,7 +252,7 @@ namespace CarePlanAppAPI.batch.B0070
             try
             {
                 // 移動対象のフォルダを取得
-                List<string> moveTargetDirs = Directory.GetDirectories(受信ファイル格納元パス, "*", System.IO.SearchOption.AllDirectories).ToList();
+                List<string> moveTargetDirs = Directory.GetDirectories(受信ファイル格納元パス, "*", System.IO.SearchOption.TopDirectoryOnly).ToList();
                 foreach (var 格納元パス in moveTargetDirs)
                 {
                     //フォルダ格納先のパスがすでにある場合は、フォルダ名 (2) などのように連番を付ける
