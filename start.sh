@@ -9,4 +9,4 @@ mkdir -p "$data/log"
 [ -f "$data/db.dat" ] || sqlite3 "$data/db.dat" < "$out/setup/schema.sql"
 [ -f "$data/CarePlanApp.config" ] || cp "$out/setup/CarePlanApp.config" "$data/CarePlanApp.config"
 export MONO_IOMAP=all
-exec mono "$out/CarePlanApp.exe" "$@"
+exec mono --debug "$out/CarePlanApp.exe" "$@"

@@ -77,8 +77,10 @@ public sealed class PageServiceTests : IDisposable
     public void PageLogsUnderItsViewAndKeepsItsBatchIds()
     {
         var memory = new MemoryTarget { Layout = "${logger}|${level}|${message}" };
+        var callers = new MemoryTarget { Layout = "${callsite}:${callsite-linenumber}" };
         var config = new NLog.Config.LoggingConfiguration();
         config.AddRuleForAllLevels(memory);
+        config.AddRuleForAllLevels(callers);
         LogManager.Configuration = config;
         try
         {
@@ -91,6 +93,10 @@ public sealed class PageServiceTests : IDisposable
             Assert.Contains("CarePlanApp.webapp|Debug|START (T2)", memory.Logs);
             Assert.Contains("CarePlanApp.webapp|Warn|ページの警告", memory.Logs);
             Assert.Contains("CarePlanApp.webapp|Debug|END (T2)", memory.Logs);
+
+            // a batch's log names the method and line that it was called from
+            db.NativeAPI.B0020();
+            Assert.Contains(callers.Logs, caller => caller.StartsWith("CarePlanApp.batch.B0020.B0020Batch.") && !caller.EndsWith(":0"));
         }
         finally
         {

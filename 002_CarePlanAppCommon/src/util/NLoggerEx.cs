@@ -21,7 +21,7 @@ public static class NLoggerEx
         {
             // FilePath comes back null and LineNumber zero when no debug symbols are available. A
             // frame index past the stack top gives a null method, so the names come back null.
-            var frame = new StackFrame(skipFrames + 1);
+            var frame = new StackFrame(skipFrames + 1, true);
             MethodBase? method = frame.GetMethod();
             return new CallerInfo
             {
