@@ -837,11 +837,13 @@ namespace CarePlanApp
             public int Height => Bottom - Top;
         }
         private delegate IntPtr HOOKPROC(int nCode, IntPtr wParam, IntPtr lParam);
+        /// <summary>フックに渡したデリゲート (ネイティブ側が呼ぶ間、回収されないように保持する)</summary>
+        private static HOOKPROC? hookProc;
 
         private static void PrepareCenterDialog()
         {
             IntPtr HHook = IntPtr.Zero;
-            HHook = SetWindowsHookEx(5, (nCode, wParam, lParam) =>
+            HHook = SetWindowsHookEx(5, hookProc = (nCode, wParam, lParam) =>
             {
                 if (nCode == 5)
                 {

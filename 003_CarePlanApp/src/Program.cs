@@ -56,7 +56,8 @@ namespace CarePlanApp {
 					// Everyone gets Synchronize and Modify so processes of other users can open
 					// and wait on the global mutex.
 					mutexSecurity.AddAccessRule(new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.Synchronize | MutexRights.Modify, AccessControlType.Allow));
-					var mutex = MutexAcl.Create(false, @"Global\CarePlanApp", out bool mutexWasCreated, mutexSecurity);
+					// Held until the program ends, so the lock lasts as long as the main form.
+					using var mutex = MutexAcl.Create(false, @"Global\CarePlanApp", out bool mutexWasCreated, mutexSecurity);
 					bool hasLock = false;
 					try {
 						// Zero timeout: a second instance fails at once instead of waiting.

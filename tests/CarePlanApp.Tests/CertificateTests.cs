@@ -5,6 +5,7 @@ using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Text.Json;
 using System.Xml;
+using CarePlanApp.common;
 using CarePlanApp.util;
 using CarePlanApp.web;
 using CarePlanAppCommon.batch;
@@ -45,6 +46,14 @@ public sealed class CertificateTests : IDisposable
         {
             Assert.Equal(new[] { "note.pdf", "send_detail_information.json" }, archive.Entries.Select(entry => entry.Name).OrderBy(name => name, StringComparer.Ordinal));
         }
+        // a folder named with a trailing separator is packed with whole entry names
+        var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "sub")).Parent!.FullName;
+        File.WriteAllText(Path.Combine(folder, "sub", "a.txt"), "a");
+        using (var archive = ZipFile.OpenRead(AP_FC003.Zip圧縮(folder + Path.DirectorySeparatorChar)))
+        {
+            Assert.Equal(["sub/", "sub/a.txt"], archive.Entries.Select(entry => entry.FullName));
+        }
+        Directory.Delete(folder, true);
 
         var document = new XmlDocument { PreserveWhitespace = true };
         document.LoadXml(api.電子署名);

@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows.Forms;
 using CarePlanApp.api;
 using CarePlanApp.common;
+using CarePlanApp.util;
 using CarePlanApp.web;
 using CarePlanAppAPI.client;
 using CarePlanAppAPI.com;
@@ -114,11 +115,10 @@ public sealed class LocalApiTests : IDisposable
         Assert.Equal(1L, db.Scalar("SELECT OPEN_FLAG FROM RECEIVE_DATA"));
     }
 
-    /// <summary>Sends raw request lines over TLS and returns the status line.</summary>
-    private static string Raw(string request, bool clientCertificate = true)
+    /// <summary>Connects to the server, which starts listening on the loop's first idle.</summary>
+    private static TcpClient Connect()
     {
-        // The server starts listening on the loop's first idle.
-        using var tcp = new TcpClient();
+        var tcp = new TcpClient();
         for (var tries = 0; !tcp.Connected; tries++)
         {
             try
@@ -130,6 +130,13 @@ public sealed class LocalApiTests : IDisposable
                 Thread.Sleep(100);
             }
         }
+        return tcp;
+    }
+
+    /// <summary>Sends raw request lines over TLS and returns the status line.</summary>
+    private static string Raw(string request, bool clientCertificate = true)
+    {
+        using var tcp = Connect();
         using var ssl = new SslStream(tcp.GetStream(), false, (_, _, _, _) => true);
         var certificates = new X509CertificateCollection();
         if (clientCertificate)
@@ -156,6 +163,22 @@ public sealed class LocalApiTests : IDisposable
         // without a client certificate the server closes the connection in the handshake
         var refused = Assert.Throws<AggregateException>(() => Run(() => Raw("POST /api HTTP/1.1\r\n\r\n", clientCertificate: false)));
         Assert.Equal("Remote prematurely closed connection.", Assert.IsType<IOException>(refused.InnerException).Message);
+    }
+
+    [Fact]
+    public void ACallerThatSendsNothingDoesNotHoldTheServer()
+    {
+        // the silent caller gives up after twice the read timeout; the next call is answered before
+        var timeout = int.Parse(AppConfig.Get("read_timeout"));
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        var status = Run(() =>
+        {
+            using var silent = Connect();
+            Task.Delay(2 * timeout).ContinueWith(_ => silent.Close());
+            return Raw("GET /api HTTP/1.1\r\n\r\n");
+        });
+        Assert.Equal("HTTP/1.1 405 HTTP method is incorrect.", status);
+        Assert.InRange(watch.ElapsedMilliseconds, timeout, 2 * timeout - 1);
     }
 
     [Fact]

@@ -51,9 +51,9 @@ public sealed class ReceivedDataTests : IDisposable
         }
         Assert.Equal(150, JsonSerializer.Deserialize<JsonElement>(Api.B0018_受信再送対象受信IDリスト取得()).GetProperty("receive_id").GetArrayLength());
 
-        // two failed results leave every flag as it was
+        // failed results keep their flags; the OK ones beside them are cleared
         Api.B0018_受信再送対象受信IDリスト更新(Results(ids.Take(148)).TrimEnd(']') + "," + Results(ids.Skip(148), "ERROR").TrimStart('['));
-        Assert.Equal(150L, db.Scalar("SELECT SUM(RESEND_RECEIVE_NOTIFICATION_FLAG) FROM RECEIVE_DATA"));
+        Assert.Equal("{\"receive_id\":[\"R149\",\"R150\"]}", Api.B0018_受信再送対象受信IDリスト取得());
 
         Api.B0018_受信再送対象受信IDリスト更新(Results(ids));
         Assert.Equal("{\"receive_id\":[]}", Api.B0018_受信再送対象受信IDリスト取得());
@@ -136,7 +136,7 @@ public sealed class ReceivedDataTests : IDisposable
     [Fact]
     public void TextHelpersShortenAndEscapeForThePage()
     {
-        Assert.Equal("一行目二行目<b>とても...", Api.EscapeForListTable("一行目\r\n二行目<b>とても長いメッセージ</b>", 12, 12));
+        Assert.Equal("一行目二行目<br/>&lt;b&gt;とても<br/>...", Api.EscapeForListTable("一行目\r\n二行目<b>とても長いメッセージ</b>", 12, 6));
         Assert.Equal("<div class=\"ellipsis-filename\"><span>a&lt;b.</span><span>CSV</span></div>", Api.EscapeEllipsisMiddleForFileName("a<b.CSV"));
         Assert.Equal("/AP_MAIN_01", Api.ConvertServerURL("AP_MAIN_01"));
         Assert.Equal("1.0.0", Api.B0061_クライアントアプリバージョン取得());

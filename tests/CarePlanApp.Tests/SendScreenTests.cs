@@ -69,6 +69,11 @@ public sealed class SendScreenTests : IDisposable
             Assert.Equal(AP_SENDALL_01Controller.GetWorkDirectory("S7"), folder);
             Assert.Equal([(Plan1, "1.0", 7L), ("memo.txt", "", 4L)], items.Select(item => (item.FILE_NAME, item.CSVバージョン, item.ファイルサイズ)));
             Assert.Equal("memo", File.ReadAllText(Path.Combine(folder, "memo.txt")));
+
+            // once sent, the record keeps the names without their contents: nothing to write
+            api.B0008_下書きデータ編集_添付ファイル削除(api.下書きID, "S1", "2026/12/01 10:00:00.000", "0987654321", "事業所B", "sent.pdf", "", "15", "訪問");
+            var sent = JsonSerializer.Deserialize<SendDataInfo>(api.B0073_B0029実行(api.下書きID))!.SendDataItemInfoList;
+            Assert.Equal(("sent.pdf", 0L), (Assert.Single(sent).FILE_NAME, sent[0].ファイルサイズ));
         }
         finally
         {
@@ -105,8 +110,10 @@ public sealed class SendScreenTests : IDisposable
         var temporary = api.B0043_一時ファイル作成(Plan1, Base64("1.0,a\r\n"));
         var registered = api.B0043_添付ファイル登録(temporary);
         Assert.Equal("1.0,a\r\n", File.ReadAllText(registered));
-        api.B0044(Plan1);
+        // the page may name the file by the path it picked: only the copy in the work folder goes
+        api.B0044(temporary);
         Assert.False(File.Exists(registered));
+        Assert.True(File.Exists(temporary));
 
         Open("/AP_SENDALL_01");
         var file = api.B0042_添付ファイル登録("S1", api.B0042_一時ファイル作成(Plan1, Base64("1.0,b\r\n")));

@@ -20,6 +20,14 @@ public class StartTests
         // A second start finds 0.0.5 and runs no patch (a patch would fail on its existing column).
         DAOUtil.VersionCheckAndPatch();
         Assert.Equal("0.0.5", db.Scalar("SELECT VERSION FROM VERSION"));
+
+        // a database file that is not there yet is created and handed over open
+        DAOUtil.DatabaseFile = db.File + ".new";
+        using (var connection = DAOUtil.GetConnection())
+        {
+            Assert.Equal(System.Data.ConnectionState.Open, connection.State);
+        }
+        File.Delete(db.File + ".new");
     }
 
     [Fact]

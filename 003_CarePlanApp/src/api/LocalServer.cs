@@ -201,13 +201,13 @@ namespace CarePlanApp.api {
             });
 
             try {
+                // A read that outlasts this many milliseconds raises IOException, which is
+                // answered with 500 below; in the handshake it ends the connection.
+                stream.ReadTimeout = int.Parse(AppConfig.Get("read_timeout"));
+
                 // The second argument requires a client certificate; the last one skips revocation
                 // checks.
                 stream.AuthenticateAsServer(this.serverCert, true, SslProtocols.Tls12 | SslProtocols.Tls13, false);
-
-                // A read that outlasts this many milliseconds raises IOException, which is
-                // answered with 500 below.
-                stream.ReadTimeout = int.Parse(AppConfig.Get("read_timeout"));
 
                 //StreamからStringを読み込む
                 using StreamReader sr = new StreamReader(stream);

@@ -154,10 +154,10 @@ namespace CarePlanApp.api {
                     if (invokeResult == null) {
                         // E_02. 連携処理で何らか失敗した際は呼び出し元メソッドを確認し、
                         // 連携処理で例外発生した際の戻り値と情報の整合性を図る。
-                        invokeResult = new Response() {
+                        invokeResult = Task.FromResult(new Response() {
                             result_code = "2",
                             result_message = "API連携に失敗しました。再度実行してください。"
-                        };
+                        });
                     }
                     // The cast assumes every remote method returns Task<Response>.
                     response = await (Task<Response>)invokeResult;

@@ -30,8 +30,8 @@ public static class AP_FC003
         using var fs = new FileStream(zipFile, FileMode.Create);
         using var zip = new ZipArchive(fs, ZipArchiveMode.Create, false, Encoding.UTF8);
 
-        // 対象ディレクトリの完全パス
-        string root = Path.GetFullPath(temp);
+        // 対象ディレクトリの完全パス (末尾の区切り文字を除く)
+        string root = Path.TrimEndingDirectorySeparator(Path.GetFullPath(temp));
 
         // 再帰呼び出しをスタックで実装
         Stack<string> dirStack = new Stack<string>();

@@ -53,8 +53,9 @@ namespace CarePlanApp.util
             {
                 conn.Open();
             }
-            finally
+            catch
             {
+                // An open that fails after creating the file releases the connection.
                 if (!exists && File.Exists(file))
                 {
                     try
@@ -66,6 +67,7 @@ namespace CarePlanApp.util
                         log.Error("db close failed. filename=" + file + " " + e.Message);
                     }
                 }
+                throw;
             }
             return conn;
         }
@@ -158,7 +160,7 @@ namespace CarePlanApp.util
                             {
                                 // The table is created on the first pass, and that pass still
                                 // compares against "0.0.0".
-                                cmd.CommandText = "CREATE TABLE VERSION (VERSION TEXT NOT NULL); INSERT INTO VERSION(VERSION) VALUES('$" + ver + "')";
+                                cmd.CommandText = "CREATE TABLE VERSION (VERSION TEXT NOT NULL); INSERT INTO VERSION(VERSION) VALUES('" + ver + "')";
                                 cmd.ExecuteNonQuery();
                             }
                         }

@@ -536,11 +536,12 @@ namespace CarePlanApp.util
 
         public static string EscapeForListTable(string str, int len, int perLineLength, bool removeLineBreak = true)
         {
-            // Null is treated as empty. The length limit counts characters, not width.
+            // Null is treated as empty. The length limit and the line length count characters, not
+            // width; the lines are joined with <br/> and the text between them is HTML-encoded.
             str = str ?? string.Empty;
             if (removeLineBreak)
                 str = RemoveLineBreak(str);
-            return SimpleEllipsis(str, len);
+            return EscapeHtml(SplitLineByLength(SimpleEllipsis(str, len), perLineLength));
         }
 
         public static string EllipsisForFileName(string filename, int filenameLength)

@@ -41,6 +41,7 @@ public static class WorkFile
             throw new Exception("no context");
         }
         context.WorkFiles ??= new();
+        Exception? error = null;
         for (var i = 0; i < 10; i++)
         {
             // A fresh GUID name under the temp path; the existence check skips the rare clash
@@ -54,8 +55,9 @@ public static class WorkFile
                     context.WorkFiles.Add(tmpDirName);
                     return tmpDirName;
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    error = e;
                 }
             }
             // Pauses 100 ms after a name clash or failed create; after ten failed tries the loop
@@ -63,7 +65,7 @@ public static class WorkFile
             Thread.Sleep(100); // Wait a little for the next guid generation in case of failure.
 
         }
-        throw new Exception("failed to create temporary directory.");
+        throw new Exception("failed to create temporary directory.", error);
 
     }
 

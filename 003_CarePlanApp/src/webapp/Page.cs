@@ -16,7 +16,7 @@ namespace CarePlanApp.webapp
         protected void WriteText(object? value) => GenerationEnvironment.Append(HTMLUtil.EscapeHtml(value?.ToString() ?? string.Empty));
 
         /// <summary>一覧表示用に省略・エスケープして書き出す</summary>
-        protected void WriteListText(string? value, int len) => WriteText(HTMLUtil.EscapeForListTable(value ?? string.Empty, len, len));
+        protected void WriteListText(string? value, int len) => Write(HTMLUtil.EscapeForListTable(value ?? string.Empty, len, len + "...".Length));
 
         /// <summary>一覧の行: 各列と、その行の詳細を表示する送信ボタン</summary>
         protected void WriteRow(string screen, string idName, string id, params (string? Text, int Length)[] cells)

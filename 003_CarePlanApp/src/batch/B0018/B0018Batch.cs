@@ -53,7 +53,7 @@ public class B0018Batch : BaseBatch {
             List<string>? 受信結果情報正常List = 受信結果情報List?.Where(item => "OK".Equals(item.result)).Select(item => item.receive_id).ToList();
 
             // 新規追加のAPIに対して受信IDが１件も渡されない場合は処理を行わない
-            if (受信結果情報正常List?.Count == 0 || (受信結果情報List != null && 受信結果情報List.Count(item => !"OK".Equals(item.result)) > 1)) {
+            if (受信結果情報正常List?.Count == 0) {
                 // Returning here happens inside the try block, so finally still ends the
                 // transaction, but EndLog is not reached.
                 return;

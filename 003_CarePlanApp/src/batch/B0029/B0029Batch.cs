@@ -60,9 +60,9 @@ namespace CarePlanApp.batch.B0029
                     }
 
                     item.CSVバージョン = csvバージョン;
-                    // Throws if the item had no stored file content, because the mapper writes
-                    // nothing for that row.
-                    item.ファイルサイズ = (new FileInfo(filePath)).Length;
+                    // An item with no stored file content has no file written by the mapper, and
+                    // its size is 0.
+                    item.ファイルサイズ = File.Exists(filePath) ? (new FileInfo(filePath)).Length : 0;
                 }
             }
 

@@ -18,7 +18,7 @@ namespace CarePlanApp.batch.B0044
 
             try
             {
-                File.Delete(Path.Combine(CarePlanApp.web.controller.AP_SENDALL_02Controller.WorkDirectory ?? string.Empty, 添付ファイル名));
+                File.Delete(Path.Combine(CarePlanApp.web.controller.AP_SENDALL_02Controller.WorkDirectory ?? string.Empty, Path.GetFileName(添付ファイル名)));
             }
             //参照中で削除できなかった時
             catch (Exception)

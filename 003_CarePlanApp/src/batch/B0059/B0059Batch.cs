@@ -161,10 +161,10 @@ namespace CarePlanApp.batch.B0059
 
                     CarePlanApp.api.StopWatchToJs.Start();
                     context.Pop();
-                    await MainForm.Current.NativeAPI2.ExecuteScriptAsync($"attachFileCheck({{send_to_office_number: {JsonSerializer.Serialize(下書き情報.send_to_office_number)}, files: {JsonSerializer.Serialize(csvFileInfo)}}})");
-
                     try
                     {
+                        await MainForm.Current.NativeAPI2.ExecuteScriptAsync($"attachFileCheck({{send_to_office_number: {JsonSerializer.Serialize(下書き情報.send_to_office_number)}, files: {JsonSerializer.Serialize(csvFileInfo)}}})");
+
                         while (スクリプト実行結果Json == null || スクリプト実行結果Json.Equals("null"))
                         {
                             if (!CarePlanApp.api.StopWatchToJs.Compare())
