@@ -155,7 +155,7 @@ namespace CarePlanAppAPI.client
             HttpClientHandler httpClientHandler = new HttpClientHandler()
             {
                 SslProtocols = SslProtocols.Tls12 | SslProtocols.Tls13,
-                ServerCertificateCustomValidationCallback = ((message, cert, chain, sslPlicyErrors) =>
+                ServerCertificateCustomValidationCallback = ((message, cert, chain, sslPolicyErrors) =>
                 {
                     // サーバーから送られてきた証明書を検証
                     return serverCert.SequenceEqual(cert?.GetRawCertData() ?? Array.Empty<byte>());
@@ -233,7 +233,7 @@ namespace CarePlanAppAPI.client
             string response = httpResponse.Content.ReadAsStringAsync().Result;
             // System.Text.Json ignores DataMember names; the JSON keys match only because the
             // property names equal them.
-            return (Response)JsonSerializer.Deserialize(response, typeof(Response))!;
+            return JsonSerializer.Deserialize<Response>(response)!;
         }
 
     }

@@ -46,7 +46,7 @@ namespace CarePlanAppAPI.batch.B0058
                 }
                 DraftDataInfo draftData = new DraftDataInfo();
                 //ファイル一覧取得
-                List<DraftDataInfo.AttachFile> attachFiles = new List<DraftDataInfo.AttachFile>();
+                List<DraftDataInfo.AttachFile> csvFiles = new List<DraftDataInfo.AttachFile>();
                 // A null or empty folder path sends an empty list rather than omitting the field.
                 if (!String.IsNullOrEmpty(CSVファイル))
                 {
@@ -59,12 +59,12 @@ namespace CarePlanAppAPI.batch.B0058
                         string base64String = Convert.ToBase64String(File.ReadAllBytes(f));
                         attachFile.file_name = Path.GetFileName(f);
                         attachFile.contents = base64String;
-                        attachFiles.Add(attachFile);
+                        csvFiles.Add(attachFile);
                     }
                 }
-                draftData.csv_files = attachFiles;
+                draftData.csv_files = csvFiles;
 
-                List<DraftDataInfo.AttachFile> attachFiles2 = new List<DraftDataInfo.AttachFile>();
+                List<DraftDataInfo.AttachFile> attachFiles = new List<DraftDataInfo.AttachFile>();
                 if (!String.IsNullOrEmpty(添付ファイル))
                 {
                     var attachFileList = Directory.GetFiles(添付ファイル).OrderBy(f => Path.GetFileName(f));
@@ -74,10 +74,10 @@ namespace CarePlanAppAPI.batch.B0058
                         string base64String = Convert.ToBase64String(File.ReadAllBytes(f));
                         attachFile.file_name = Path.GetFileName(f);
                         attachFile.contents = base64String;
-                        attachFiles2.Add(attachFile);
+                        attachFiles.Add(attachFile);
                     }
                 }
-                draftData.attach_files = attachFiles2;
+                draftData.attach_files = attachFiles;
 
                 // 送信元設備名は、app.configより取得する
                 string 送信元設備名 = Config.Get("API", "DeviceName", "");
@@ -102,8 +102,8 @@ namespace CarePlanAppAPI.batch.B0058
             {
                 log.Error(e);
                 MessageSource.ErrorMessage 異常終了 = MessageSource.GetErrorMessage(e.Code);
-                string meseage = 異常終了?.メインメッセージ + " " + 異常終了?.サブメッセージ;
-                return new OUT_PUSH_02Response("1", meseage);
+                string message = 異常終了?.メインメッセージ + " " + 異常終了?.サブメッセージ;
+                return new OUT_PUSH_02Response("1", message);
             }
             catch (Exception e)
             {

@@ -52,7 +52,7 @@ namespace CarePlanAppAPI.batch.B0070
                     target_year_month = 対象年月
                 };
 
-                string fullPathDestDirection;
+                string fullPathDestDirectory;
 
                 //受信済み情報取得
                 try
@@ -87,13 +87,13 @@ namespace CarePlanAppAPI.batch.B0070
                         }
 
                         //受信済み一覧作成
-                        List<File_name_list> ls = JsonSerializer.Deserialize<List<File_name_list>>(受信済み一覧);
+                        List<File_name_list> ファイル名一覧 = JsonSerializer.Deserialize<List<File_name_list>>(受信済み一覧);
 
                         // Entries are keyed by position so a matched entry can be removed. One
                         // listed entry then accepts at most one unpacked folder.
-                        for (int i = 0; i < ls.Count; i++)
+                        for (int i = 0; i < ファイル名一覧.Count; i++)
                         {
-                            受信済み.Add(i, ls[i]);
+                            受信済み.Add(i, ファイル名一覧[i]);
                         }
                     }
 
@@ -112,7 +112,7 @@ namespace CarePlanAppAPI.batch.B0070
 
                 //ファイル名一覧取得の場合は戻り値としてファイル名一覧を返却
                 //ファイルダウンロードの場合は、データ連携アプリから受取ったzipファイルの解凍を行ってファイルを置いて処理を終了する
-                if (受信対象判定区分.Equals("0"))
+                if (受信対象判定区分_ファイル名一覧取得.Equals(受信対象判定区分))
                 {
                     // For the name list, the first attached value is returned as the message text,
                     // unchanged apart from the empty-array case.
@@ -134,10 +134,10 @@ namespace CarePlanAppAPI.batch.B0070
                     File.WriteAllBytes(zipFile, binaryDatas);
 
                     //Zip解凍
-                    fullPathDestDirection = AP_FC004.Zip解凍(zipFile);
+                    fullPathDestDirectory = AP_FC004.Zip解凍(zipFile);
 
                     //受信済みと一致しないものを除外する
-                    string[] 受信データフォルダパス = Directory.GetDirectories(fullPathDestDirection, "*");
+                    string[] 受信データフォルダパス = Directory.GetDirectories(fullPathDestDirectory, "*");
                     // 各受信データフォルダのフォルダ名を「最終更新日時_送信元事業所番号」としておき、
                     // ファイル名一覧取得機能と実際に受信したデータの突合をしやすくするため
                     // 最終更新降順でソートを行う
@@ -183,7 +183,7 @@ namespace CarePlanAppAPI.batch.B0070
                     }
 
                     // 格納対象がなければ正常系終了させる
-                    if (!Directory.EnumerateFileSystemEntries(fullPathDestDirection).Any())
+                    if (!Directory.EnumerateFileSystemEntries(fullPathDestDirectory).Any())
                     {
                         return new OUT_PULL_02Response("0", "ダウンロード対象が存在しません。");
                     }
@@ -199,7 +199,7 @@ namespace CarePlanAppAPI.batch.B0070
                 // データ連携クライアントとの連携処理
                 try
                 {
-                    受信ファイル格納(fullPathDestDirection, 受信ファイル格納先パス);
+                    受信ファイル格納(fullPathDestDirectory, 受信ファイル格納先パス);
                 }
                 catch (BatchError be)
                 {
