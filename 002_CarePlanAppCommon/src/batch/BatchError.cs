@@ -30,7 +30,7 @@ namespace CarePlanAppCommon.batch
             // ErrorMessage.
             Code = code;
             // An unknown code leaves ErrorMessage empty instead of throwing.
-            ErrorMessage = util.MessageSource.GetMessage(code);
+            ErrorMessage = MessageSource.GetMessage(code);
         }
 
         /// <summary>エラーコードあり</summary>

@@ -304,11 +304,11 @@ namespace CarePlanAppCommon.util
             // where a wrong name surfaces.
             if (stream == null)
             {
-                throw new Exception($"message define not found.");
+                throw new Exception("message define not found.");
             }
 
             StringBuilder csv = new();
-            using (StreamReader reader = new StreamReader(stream, System.Text.Encoding.UTF8))
+            using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
             {
                 var textLine = new StringBuilder();
                 while (!reader.EndOfStream)
@@ -333,8 +333,7 @@ namespace CarePlanAppCommon.util
                     }
                 }
             }
-            var txt = csv.ToString();
-            return txt;
+            return csv.ToString();
         }
     }
 }
