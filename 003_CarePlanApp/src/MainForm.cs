@@ -40,13 +40,13 @@ namespace CarePlanApp
         public static MainForm? Current { get; private set; }
 
         private WebView2? _webView;
-        private WebView2? _webView2;
+        private WebView2? _apiWebView;
         private bool _webView_Navigated = false;
-        private bool _webView2_Navigated = false;
+        private bool _apiWebView_Navigated = false;
         private NativeAPI _nativeAPI = new NativeAPI();
-        private NativeAPI _nativeAPI2 = new NativeAPI();
+        private NativeAPI _apiNativeAPI = new NativeAPI();
         private Helper _helper = new Helper();
-        private Helper _helper2 = new Helper();
+        private Helper _apiHelper = new Helper();
         private static readonly string BASE_URL = new Func<string>(() =>
         {
             Uri uri = new Uri(CarePlanServer.SERVER_URL, UriKind.Absolute);
@@ -54,12 +54,12 @@ namespace CarePlanApp
         })();
 
         /// <summary>
-        /// Before InitWebView sets _webView2, this returns a new, unattached control rather than
+        /// Before InitWebView sets _apiWebView, this returns a new, unattached control rather than
         /// null.
         /// </summary>
-        internal WebView2 WebView2 => _webView2 ?? new WebView2();
+        internal WebView2 ApiWebView => _apiWebView ?? new WebView2();
         internal NativeAPI NativeAPI => _nativeAPI;
-        internal NativeAPI NativeAPI2 => _nativeAPI2;
+        internal NativeAPI ApiNativeAPI => _apiNativeAPI;
 
         private WebView2? GetWebView2(object sender)
         {
@@ -74,34 +74,34 @@ namespace CarePlanApp
                 {
                     return _webView;
                 }
-                return _webView2;
+                return _apiWebView;
             }
 
             throw new Exception("not supported." + sender?.GetType());
         }
 
         /// <summary>
-        /// Every view other than _webView2 maps to the first view's instance.
+        /// Every view other than _apiWebView maps to the first view's instance.
         /// </summary>
         public NativeAPI GetNativeAPI(WebView2 webView)
         {
-            if (_webView2 != webView)
+            if (_apiWebView != webView)
             {
                 return _nativeAPI;
             }
-            return _nativeAPI2;
+            return _apiNativeAPI;
         }
 
         /// <summary>
-        /// Same mapping as GetNativeAPI: only _webView2 gets _helper2.
+        /// Same mapping as GetNativeAPI: only _apiWebView gets _apiHelper.
         /// </summary>
         private Helper GetHelper(WebView2 webView)
         {
-            if (_webView2 != webView)
+            if (_apiWebView != webView)
             {
                 return _helper;
             }
-            return _helper2;
+            return _apiHelper;
         }
 
         public MainForm()
@@ -134,15 +134,15 @@ namespace CarePlanApp
                 {
                     Name = "GUI",
                 };
-                _webView2 = new WebView2()
+                _apiWebView = new WebView2()
                 {
                     Name = "API",
                 };
                 _nativeAPI = new NativeAPI(_webView);
-                _nativeAPI2 = new NativeAPI(_webView2);
+                _apiNativeAPI = new NativeAPI(_apiWebView);
 
                 init(_webView);
-                init(_webView2);
+                init(_apiWebView);
             }
             catch (Exception ex)
             {
@@ -238,10 +238,10 @@ namespace CarePlanApp
                 }
                 else
                 {
-                    _webView2_Navigated = true;
+                    _apiWebView_Navigated = true;
                 }
 
-                if (_webView_Navigated && _webView2_Navigated)
+                if (_webView_Navigated && _apiWebView_Navigated)
                 {
                     // On the first time both are done, the loading label gives way to the GUI
                     // view. Later completions only refocus it, and only when the GUI view itself

@@ -81,7 +81,7 @@ namespace CarePlanApp.api {
                     context.Pop();
 
                     try {
-                        await MainForm.Current.NativeAPI2.ExecuteScriptAsync(@$"apiVersionCheck({{apiVersion: {JsonSerializer.Serialize(request.api_version ?? string.Empty)}}})");
+                        await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync(@$"apiVersionCheck({{apiVersion: {JsonSerializer.Serialize(request.api_version ?? string.Empty)}}})");
 
                         // The script publishes its answer asynchronously; ExecuteScriptAsync
                         // returns the JSON text "null" until apiVersionCheckResult is set, so the
@@ -94,7 +94,7 @@ namespace CarePlanApp.api {
 
                             // The result is the JSON encoding of the value, so a string result
                             // arrives quoted and is decoded again below.
-                            result = await MainForm.Current.NativeAPI2.ExecuteScriptAsync(@$"apiVersionCheckResult");
+                            result = await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync(@$"apiVersionCheckResult");
                         }
                     } finally {
                         context.Push();
@@ -104,11 +104,11 @@ namespace CarePlanApp.api {
 
                     try {
                         // スクリプト実行成功時、executeCommand実行前にexecuteCommandからの戻り値領域を初期化する。
-                        await MainForm.Current.NativeAPI2.ExecuteScriptAsync(@$"apiVersionCheckResult = null;");
+                        await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync(@$"apiVersionCheckResult = null;");
 
                         // 戻り値領域が初期化されるまで待ちます。
                         // 実行制限時間を超える場合はタイムアウトとしてエラーにします。
-                        while (!(await MainForm.Current.NativeAPI2.ExecuteScriptAsync(@$"apiVersionCheckResult")).Equals("null")) {
+                        while (!(await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync(@$"apiVersionCheckResult")).Equals("null")) {
 
                             // タイムアウトチェック
                             if (!StopWatchToJs.Compare()) {

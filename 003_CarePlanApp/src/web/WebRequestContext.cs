@@ -78,7 +78,7 @@ namespace CarePlanApp.web {
 		/// <param name="APIRequest">API呼び出しデータ</param>
 		/// <returns>作成したWebRequestContext</returns>
 		public static WebRequestContext Create(Request APIRequest) {
-			return new WebRequestContext() { WebView = MainForm.Current.WebView2, APIRequest = APIRequest };
+			return new WebRequestContext() { WebView = MainForm.Current.ApiWebView, APIRequest = APIRequest };
 		}
 
 		/// <summary>

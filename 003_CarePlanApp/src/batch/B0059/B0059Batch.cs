@@ -163,7 +163,7 @@ namespace CarePlanApp.batch.B0059
                     context.Pop();
                     try
                     {
-                        await MainForm.Current.NativeAPI2.ExecuteScriptAsync($"attachFileCheck({{send_to_office_number: {JsonSerializer.Serialize(下書き情報.send_to_office_number)}, files: {JsonSerializer.Serialize(csvFileInfo)}}})");
+                        await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync($"attachFileCheck({{send_to_office_number: {JsonSerializer.Serialize(下書き情報.send_to_office_number)}, files: {JsonSerializer.Serialize(csvFileInfo)}}})");
 
                         while (スクリプト実行結果Json == null || スクリプト実行結果Json.Equals("null"))
                         {
@@ -171,7 +171,7 @@ namespace CarePlanApp.batch.B0059
                             {
                                 throw new Exception("スクリプトの実行に失敗しました。");
                             }
-                            スクリプト実行結果Json = await MainForm.Current.NativeAPI2.ExecuteScriptAsync("attachFileCheckResult");
+                            スクリプト実行結果Json = await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync("attachFileCheckResult");
                         }
                     }
                     finally
@@ -183,10 +183,10 @@ namespace CarePlanApp.batch.B0059
                     try
                     {
                         // attachFileCheckの戻り値を保存した変数を初期化する(取得されても取得されなくても<null>が返却される)
-                        await MainForm.Current.NativeAPI2.ExecuteScriptAsync($"attachFileCheckResult = null;");
+                        await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync($"attachFileCheckResult = null;");
 
                         // attachFileCheckの戻り値を保存した変数が初期化されるのを待つ
-                        while (!(await MainForm.Current.NativeAPI2.ExecuteScriptAsync("attachFileCheckResult")).Equals("null"))
+                        while (!(await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync("attachFileCheckResult")).Equals("null"))
                         {
                             if (!CarePlanApp.api.StopWatchToJs.Compare())
                             {
