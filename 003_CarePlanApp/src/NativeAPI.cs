@@ -483,9 +483,9 @@ namespace CarePlanApp
         {
             AP_SEND_01Controller.WorkDirectory = null;
             AP_SENDALL_01Controller.WorkDirectory = null;
-            AP_SENDALL_01Controller.WorkDirectory2 = null;
+            AP_SENDALL_01Controller.TemporaryDirectory = null;
             AP_SENDALL_02Controller.WorkDirectory = null;
-            AP_SENDALL_02Controller.WorkDirectory2 = null;
+            AP_SENDALL_02Controller.TemporaryDirectory = null;
         }
 
         public virtual string 事業所名称取得(string 事業所番号)

@@ -21,7 +21,7 @@ namespace CarePlanApp.batch.B0042
         {
             BeginLog();
             //ファイルパスを作成
-            string filePath = Path.Combine(AP_SENDALL_01Controller.WorkDirectory2 ?? string.Empty, Path.GetFileName(ファイル名));
+            string filePath = Path.Combine(AP_SENDALL_01Controller.TemporaryDirectory ?? string.Empty, Path.GetFileName(ファイル名));
 
             //ファイル登録
             using (var stream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
@@ -56,7 +56,7 @@ namespace CarePlanApp.batch.B0042
             }
 
             //ファイル移動
-            string workDir = AP_SENDALL_01Controller.WorkDirectory2 ?? string.Empty;
+            string workDir = AP_SENDALL_01Controller.TemporaryDirectory ?? string.Empty;
             // Files outside the work directory are copied so the source stays in place; File.Copy
             // throws if the target name already exists.
             if (Path.GetDirectoryName(ファイルパス) != workDir)
@@ -84,9 +84,9 @@ namespace CarePlanApp.batch.B0042
             BeginLog();
             // Points to a fresh empty directory instead of deleting files; any cleanup of the old
             // directory depends on the controller's setter.
-            AP_SENDALL_01Controller.WorkDirectory2 = WorkFile.CreateDirectory();
+            AP_SENDALL_01Controller.TemporaryDirectory = WorkFile.CreateDirectory();
 
-            WorkFile.Unmanage(AP_SENDALL_01Controller.WorkDirectory2);
+            WorkFile.Unmanage(AP_SENDALL_01Controller.TemporaryDirectory);
 
             EndLog();
         }

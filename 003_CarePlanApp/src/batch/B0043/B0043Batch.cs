@@ -20,11 +20,11 @@ namespace CarePlanApp.batch.B0043
             string work = WorkFile.CreateDirectory();
 
             //次回以後の業務実行のためにテンポラリディレクトリを記録
-            AP_SENDALL_02Controller.WorkDirectory2 = work;
+            AP_SENDALL_02Controller.TemporaryDirectory = work;
 
             //作成したテンポラリディレクトリがログアウト時までに削除されないように登録
             WorkFile.Unmanage(work);
-            var filePath = Path.Combine(AP_SENDALL_02Controller.WorkDirectory2 ?? string.Empty, Path.GetFileName(ファイル名));
+            var filePath = Path.Combine(AP_SENDALL_02Controller.TemporaryDirectory ?? string.Empty, Path.GetFileName(ファイル名));
             if (ファイル != null)
             {
                 using (var stream = new FileStream(filePath, FileMode.Create, FileAccess.Write))

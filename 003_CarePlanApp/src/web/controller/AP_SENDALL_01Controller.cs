@@ -20,8 +20,8 @@ namespace CarePlanApp.web.controller
     /// <summary>
     /// 一時ファイルの作業ディレクトリ (B0042)
     /// </summary>
-    public static string? WorkDirectory2 { get => _workDirectory2; set => WorkFile.ReplaceDirectory(ref _workDirectory2, value); }
-    private static string? _workDirectory2;
+    public static string? TemporaryDirectory { get => _temporaryDirectory; set => WorkFile.ReplaceDirectory(ref _temporaryDirectory, value); }
+    private static string? _temporaryDirectory;
 
     /// <summary>
     /// 送信IDの作業ディレクトリ (作成はしない)
@@ -54,10 +54,10 @@ namespace CarePlanApp.web.controller
         WorkDirectory = WorkFile.CreateDirectory();
         WorkFile.Unmanage(WorkDirectory);
       }
-      if (WorkDirectory2 == null || !Directory.Exists(WorkDirectory2))
+      if (TemporaryDirectory == null || !Directory.Exists(TemporaryDirectory))
       {
-        WorkDirectory2 = WorkFile.CreateDirectory();
-        WorkFile.Unmanage(WorkDirectory2);
+        TemporaryDirectory = WorkFile.CreateDirectory();
+        WorkFile.Unmanage(TemporaryDirectory);
       }
     }
 

@@ -20,8 +20,8 @@ namespace CarePlanApp.web.controller
     /// <summary>
     /// 一時ファイルの作業ディレクトリ (B0043 一時ファイル作成)
     /// </summary>
-    public static string? WorkDirectory2 { get => _workDirectory2; set => WorkFile.ReplaceDirectory(ref _workDirectory2, value); }
-    private static string? _workDirectory2;
+    public static string? TemporaryDirectory { get => _temporaryDirectory; set => WorkFile.ReplaceDirectory(ref _temporaryDirectory, value); }
+    private static string? _temporaryDirectory;
 
     /// <summary>
     /// 一括送信編集
