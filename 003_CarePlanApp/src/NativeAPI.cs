@@ -523,9 +523,9 @@ namespace CarePlanApp
 
         public virtual void B0054_クリップボード設定(string メッセージ)
         {
-            using (var db = new B0054Batch())
+            using (var batch = new B0054Batch())
             {
-                db.クリップボード設定(メッセージ);
+                batch.クリップボード設定(メッセージ);
             }
         }
 

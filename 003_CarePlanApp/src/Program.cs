@@ -38,8 +38,8 @@ namespace CarePlanApp {
 				var assembly = Assembly.GetExecutingAssembly();
 				// With no embedded nlog.config the name is empty and an empty stream is parsed
 				// instead.
-				string skipResourceName = assembly.GetManifestResourceNames().FirstOrDefault(n => n.EndsWith(@"nlog.config", StringComparison.CurrentCultureIgnoreCase)) ?? string.Empty;
-				using (Stream? stream = assembly.GetManifestResourceStream(skipResourceName)) {
+				string nlogResourceName = assembly.GetManifestResourceNames().FirstOrDefault(n => n.EndsWith(@"nlog.config", StringComparison.CurrentCultureIgnoreCase)) ?? string.Empty;
+				using (Stream? stream = assembly.GetManifestResourceStream(nlogResourceName)) {
 					using (XmlReader xmlReader = XmlReader.Create(stream ?? new MemoryStream())) {
 						LogManager.Configuration = new XmlLoggingConfiguration(xmlReader);
 					}

@@ -31,8 +31,8 @@ namespace CarePlanApp.api
                     context.Pop();
                     try
                     {
-                        string _結果 = await batch.連携データ受信(下書き情報);
-                        return new Response() { result_code = _結果 };
+                        string 結果 = await batch.連携データ受信(下書き情報);
+                        return new Response() { result_code = 結果 };
                     }
                     finally
                     {

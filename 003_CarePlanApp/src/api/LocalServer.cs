@@ -341,13 +341,13 @@ namespace CarePlanApp.api {
 
                     // JSONに変換し返信する。
                     WriteResponse(stream, response);
-                } catch (IOException gex) {
-                    log.Error(gex);
+                } catch (IOException ex) {
+                    log.Error(ex);
                     // Also reached when the reader hits the read timeout set above.
                     WriteResponse(stream, HttpStatusCode.InternalServerError, "Reading the request timed out.");
                     return;
-                } catch (Exception gex) {
-                    log.Error(gex);
+                } catch (Exception ex) {
+                    log.Error(ex);
                     WriteResponse(stream, HttpStatusCode.BadRequest);
                     return;
                 }

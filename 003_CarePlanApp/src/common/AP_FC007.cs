@@ -318,16 +318,16 @@ namespace CarePlanApp.common
 
                     foreach (var file_definition in file_definitions)
                     {
-                        var s = file_definition.GetProperty("ファイル名パターン").ToString();
+                        var ファイル名パターン = file_definition.GetProperty("ファイル名パターン").ToString();
                         // The pattern is anchored at both ends and has to match the whole name; it
                         // is built anew for every definition and call.
-                        var regex = new Regex("^" + s + "$");
-                        var Match = regex.Match(ファイル名);
+                        var regex = new Regex("^" + ファイル名パターン + "$");
+                        var match = regex.Match(ファイル名);
 
-                        if (Match.Success)
+                        if (match.Success)
                         {
                             マッチしたファイル定義 = file_definition;
-                            マッチしたファイル名情報 = Match;
+                            マッチしたファイル名情報 = match;
                             return true;
                         }
                     }

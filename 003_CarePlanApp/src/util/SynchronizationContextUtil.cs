@@ -15,13 +15,13 @@ namespace CarePlanApp.util
             var callerLogger = NLogAdapter.GetLogger(callerInfo.ClassName ?? "");
             // The context is copied here, on the posting thread, so the callback later sees this
             // request's state rather than whatever is current when the queue runs it.
-            var context2 = WebRequestContext.Current.Duplicate(false);
+            var context = WebRequestContext.Current.Duplicate(false);
             // Throws NullReferenceException when the calling thread has no synchronization
             // context, such as a plain worker thread.
             System.Threading.SynchronizationContext.Current!.Post((state2)=>
             {
                 _ = WebRequestContext.Current;
-                context2.Push();
+                context.Push();
                 try
                 {
                     callback(state2);
@@ -30,7 +30,7 @@ namespace CarePlanApp.util
                 {
                     // Cleanup runs even when the callback throws, and is logged against the
                     // original caller's class.
-                    context2.Cleanup(callerLogger, callerInfo);
+                    context.Cleanup(callerLogger, callerInfo);
                 }
             }, state);
         }

@@ -22,8 +22,8 @@ namespace CarePlanApp.web {
 		/// Used when no browser request exists; parameters come from the given string and other
 		/// members start empty.
 		/// </summary>
-		public WebRequest(string paramters = "") {
-			_parameters = new WebRequestParameters(paramters);
+		public WebRequest(string parameters = "") {
+			_parameters = new WebRequestParameters(parameters);
 			Uri = string.Empty;
 			Method = string.Empty;
 			Content = new MemoryStream();

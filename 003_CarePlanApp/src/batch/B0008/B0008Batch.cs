@@ -68,7 +68,7 @@ namespace CarePlanApp.batch.B0008
                 foreach (string name in 添付ファイル.Split(",", StringSplitOptions.None).Where(name => !string.IsNullOrEmpty(name)))
                 {
                     SendDetailInformation 情報 = new SendDetailInformation();
-                    情報.受信明細ID = 明細ID++;
+                    情報.送信明細ID = 明細ID++;
                     情報.ファイル名 = name;
                     informations.明細情報.Add(情報);
                     if (File.Exists(Path.Combine(AP_SEND_01Controller.WorkDirectory ?? string.Empty, name)))
@@ -151,7 +151,7 @@ namespace CarePlanApp.batch.B0008
         private class SendDetailInformation
         {
             [DataMember(Name = "send_item_id")]
-            public int 受信明細ID { get; set; }
+            public int 送信明細ID { get; set; }
             [DataMember(Name = "file_name")]
             public string? ファイル名 { get; set; }
         }

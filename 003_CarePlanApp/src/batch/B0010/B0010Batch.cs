@@ -114,14 +114,14 @@ namespace CarePlanApp.batch.B0010
 
                     if (informations.明細情報 != null)
                     {
-                        foreach (var item2 in informations.明細情報)
+                        foreach (var 明細 in informations.明細情報)
                         {
                             // 受信データ明細登録
                             mapper.受信データ明細_登録(
-                                item2.受信明細ID ?? string.Empty,
+                                明細.受信明細ID ?? string.Empty,
                                 receiveID,
-                                item2.ファイル名 ?? string.Empty,
-                                明細ファイルパス(item, item2.ファイル名 ?? string.Empty));
+                                明細.ファイル名 ?? string.Empty,
+                                明細ファイルパス(item, 明細.ファイル名 ?? string.Empty));
                         }
                     }
                 }

@@ -57,7 +57,7 @@ namespace CarePlanApp.batch.B0012
                 int index = 1;
                 foreach (var array in arrays)
                 {
-                    string _テキスト =
+                    string sql =
                         "UPDATE RECEIVE_DATA SET " +
                         " OPEN_RE_NOTIFICATION_FLAG = 0 " +
                         " WHERE " +
@@ -65,13 +65,13 @@ namespace CarePlanApp.batch.B0012
 
                     foreach (var item in array)
                     {
-                        _テキスト += "@受信ID" + index.ToString() + ",";
+                        sql += "@受信ID" + index.ToString() + ",";
                         DAOUtil.AddParameterWithValue(command, "@受信ID" + index.ToString(), item ?? string.Empty);
                         index++;
                     }
 
-                    _テキスト = _テキスト.Trim(',') + ")";
-                    command.CommandText = _テキスト;
+                    sql = sql.Trim(',') + ")";
+                    command.CommandText = sql;
                     result = result + command.ExecuteNonQuery();
                     command.Parameters.Clear();
                 }

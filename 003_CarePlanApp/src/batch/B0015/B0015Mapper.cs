@@ -23,9 +23,9 @@ public class B0015Mapper : BaseMapper {
                 // SEND_DATA rows are matched by RECEIVE_ID, so every sent item linked to that ID
                 // is marked opened.
                 string sql = "UPDATE SEND_DATA SET OPEN_FLAG = 1 WHERE RECEIVE_ID IN ( ";
-                foreach (string index in array) {
+                foreach (string 受信ID in array) {
                     sql += "@受信ID" + paramIndex + ",";
-                    DAOUtil.AddParameterWithValue(command, "@受信ID" + paramIndex, index ?? String.Empty);
+                    DAOUtil.AddParameterWithValue(command, "@受信ID" + paramIndex, 受信ID ?? String.Empty);
                     paramIndex++;
                 }
                 sql = sql.Trim(',') + ")";

@@ -56,14 +56,14 @@ public class B0017Batch : BaseBatch {
             OperationStatusJson 稼働状況ステータス_サーバ情報 = JsonSerializer.Deserialize<OperationStatusJson>(稼働状況ステータスJson文字列) ?? new OperationStatusJson();
             ServerHealthStatus 稼働状況ステータス_クライアント情報 = mapper.最新稼働状況ステータス();
 
-            var DB処理判定値 = 稼働状況ステータス処理判定(稼働状況ステータス_サーバ情報, 稼働状況ステータス_クライアント情報);
-            log.Debug($"DB処理判定値:{DB処理判定値}");
+            var 処理判定値 = 稼働状況ステータス処理判定(稼働状況ステータス_サーバ情報, 稼働状況ステータス_クライアント情報);
+            log.Debug($"DB処理判定値:{処理判定値}");
 
             // The transaction is opened after reading the current row, so that read is not part of
             // it.
             BeginTransaction();
 
-            switch (DB処理判定値) {
+            switch (処理判定値) {
                 case DB処理判定値.UPDATE:
                     log.Debug($"稼働状況ステータス(クライアント)更新(UPDATE)");
                     更新件数 = mapper.稼働状況ステータス更新(稼働状況ステータス_サーバ情報, 稼働状況ステータス_クライアント情報.HEALTH_ID);
@@ -77,7 +77,7 @@ public class B0017Batch : BaseBatch {
                     break;
             }
             // With NONE nothing is committed; the open transaction is only ended in finally.
-            if (DB処理判定値 != DB処理判定値.NONE) {
+            if (処理判定値 != DB処理判定値.NONE) {
                 log.Debug($"稼働状況ステータス(クライアント)の「更新件数、登録件数」:{更新件数}");
                 Commit();
             }

@@ -48,9 +48,9 @@ public class B0018Mapper : BaseMapper {
             // SQLインジェクション緩和のためのパラメータ付きの処理
             foreach (string[] array in 受信結果情報正常リスト.Chunk(100)) {
                 string sql = "UPDATE RECEIVE_DATA SET RESEND_RECEIVE_NOTIFICATION_FLAG = 0 WHERE RECEIVE_ID IN ( ";
-                foreach (string index in array) {
+                foreach (string 受信ID in array) {
                     sql += "@受信ID" + paramIndex + ",";
-                    DAOUtil.AddParameterWithValue(command, "@受信ID" + paramIndex, index ?? String.Empty);
+                    DAOUtil.AddParameterWithValue(command, "@受信ID" + paramIndex, 受信ID ?? String.Empty);
                     paramIndex++;
                 }
                 sql = sql.Trim(',') + ")";

@@ -16,9 +16,9 @@ namespace CarePlanApp.batch.B0028
         {
             BeginLog();
             // Null when no record has this ID; the method adds no error of its own.
-            var list = mapper.受信データ情報取得(受信ID);
+            var data = mapper.受信データ情報取得(受信ID);
             EndLog();
-            return list;
+            return data;
         }
 
         private B0028Mapper mapper = new B0028Mapper();

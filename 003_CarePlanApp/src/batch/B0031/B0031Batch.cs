@@ -22,9 +22,9 @@ namespace CarePlanApp.batch.B0031
             BeginLog();
             // The mapper looks this ID up in the DRAFT_ID column; the result is null when nothing
             // matches.
-            var list = mapper.送信データ詳細取得(送信ID);
+            var data = mapper.送信データ詳細取得(送信ID);
             EndLog();
-            return list;
+            return data;
         }
     }
 }

@@ -37,9 +37,9 @@ namespace CarePlanApp.batch.B0035
                 {
                     // DRAFT_ID is passed as NULL so that SQLite assigns the next rowid, which is
                     // then read back as the draft ID.
-                    string  insertマスタ =
+                    string insertマスタ =
                         "INSERT INTO SEND_DATA (DRAFT_ID, RECEIVE_ID, SEND_TO_OFFICE_ID, SEND_DATE, DRAFT_TIME, OPEN_FLAG, MESSAGES, SEND_TO_SERVICE_CODE ) VALUES (NULL, NULL, @送信先事業所番号, NULL, @保存日時, 0, @メッセージ, @送信先サービスコード )";
-                    string insert = @"INSERT INTO SEND_DATA_ITEM (SEND_ITEM_ID, DRAFT_ID, RECEIVE_ID, FILE_NAME, FILES ) VALUES (@送信明細ID, @下書きID, NULL, @ファイル名, @ファイル )";
+                    string insert明細 = @"INSERT INTO SEND_DATA_ITEM (SEND_ITEM_ID, DRAFT_ID, RECEIVE_ID, FILE_NAME, FILES ) VALUES (@送信明細ID, @下書きID, NULL, @ファイル名, @ファイル )";
 
                     //下書きデータ登録
                     cmd.CommandText = insertマスタ;
@@ -53,7 +53,7 @@ namespace CarePlanApp.batch.B0035
                     var draftID = ((System.Data.SQLite.SQLiteConnection)GetConnection()).LastInsertRowId.ToString();
 
                     //下書きデータ明細登録
-                    cmd.CommandText = insert;
+                    cmd.CommandText = insert明細;
                     // Item IDs are numbered from 1 in list order, for example three files get IDs
                     // 1, 2 and 3. The file and name lists must be the same length.
                     for (int no = 1; no <= 添付ファイル.Count; no++)

@@ -72,7 +72,7 @@ namespace CarePlanApp.batch.B0072
             // 対象区分0の場合、添付ファイルはZIP化しない。
             if (受信対象区分.Equals("0"))
             {
-                List<ResponseReceiveFileNameJson> ジェイソンリスト = new List<ResponseReceiveFileNameJson>();
+                List<ResponseReceiveFileNameJson> JSONリスト = new List<ResponseReceiveFileNameJson>();
 
                 if (ret.Count >= 1)
                 {
@@ -89,7 +89,7 @@ namespace CarePlanApp.batch.B0072
                         throw new BatchError("ERR-0006-0002");
                     }
 
-                    ジェイソンリスト = ファイル名一覧JSONオブジェクト詰替え(受信データ情報リスト);
+                    JSONリスト = ファイル名一覧JSONオブジェクト詰替え(受信データ情報リスト);
                 }
 
                 EndLog();
@@ -100,7 +100,7 @@ namespace CarePlanApp.batch.B0072
                 };
                 return new Result
                 {
-                    受信データ = JsonSerializer.Serialize(ジェイソンリスト, options),
+                    受信データ = JsonSerializer.Serialize(JSONリスト, options),
                     残データ有フラグ = 残データ有フラグ
                 };
             }
@@ -173,25 +173,25 @@ namespace CarePlanApp.batch.B0072
 
         private List<ResponseReceiveFileNameJson> ファイル名一覧JSONオブジェクト詰替え(List<ReceiveFileName> ファイル名一覧)
         {
-            List<ResponseReceiveFileNameJson> ジェイソンリスト = new List<ResponseReceiveFileNameJson>();
+            List<ResponseReceiveFileNameJson> JSONリスト = new List<ResponseReceiveFileNameJson>();
             for (var i = 0; i < ファイル名一覧.Count; i++)
             {
-                ResponseReceiveFileNameJson ジェーソンオブジェクト = new ResponseReceiveFileNameJson();
-                ジェーソンオブジェクト.send_from_office_number = ファイル名一覧[i].SEND_FROM_OFFICE_ID;
+                ResponseReceiveFileNameJson JSONオブジェクト = new ResponseReceiveFileNameJson();
+                JSONオブジェクト.send_from_office_number = ファイル名一覧[i].SEND_FROM_OFFICE_ID;
                 for (var j = 0; j < ファイル名一覧[i].FILE_NAME.Count; j++)
                 {
                     if (!Path.GetExtension(ファイル名一覧[i].FILE_NAME[j]).ToUpper().Equals(".CSV"))
                     {
-                        ジェーソンオブジェクト.attach_file_name.Add(ファイル名一覧[i].FILE_NAME[j]);
+                        JSONオブジェクト.attach_file_name.Add(ファイル名一覧[i].FILE_NAME[j]);
                     }
                     else
                     {
-                        ジェーソンオブジェクト.csv_file_name.Add(ファイル名一覧[i].FILE_NAME[j]);
+                        JSONオブジェクト.csv_file_name.Add(ファイル名一覧[i].FILE_NAME[j]);
                     }
                 }
-                ジェイソンリスト.Add(ジェーソンオブジェクト);
+                JSONリスト.Add(JSONオブジェクト);
             }
-            return ジェイソンリスト;
+            return JSONリスト;
         }
 
         /// <summary>

@@ -39,11 +39,11 @@ namespace CarePlanApp.batch.B0073
             using (var batch = new CarePlanApp.batch.B0029.B0029Batch())
             {
                 // _workDirectory may be null here when no output folder has been set.
-                var da = batch.下書きデータ取得(下書きID, _workDirectory);
-                var res = JsonSerializer.Serialize(da);
+                var 下書きデータ = batch.下書きデータ取得(下書きID, _workDirectory);
+                var 下書きデータJson = JsonSerializer.Serialize(下書きデータ);
                 // END is logged only when retrieval and serialization succeed.
                 EndLog();
-                return res;
+                return 下書きデータJson;
             }
         }
 
