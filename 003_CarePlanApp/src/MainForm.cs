@@ -63,9 +63,9 @@ namespace CarePlanApp
 
         private WebView2? GetWebView2(object sender)
         {
-            if (sender is WebView2)
+            if (sender is WebView2 webView)
             {
-                return (WebView2)sender;
+                return webView;
             }
             else if (sender is CoreWebView2 coreWebView2)
             {
@@ -274,7 +274,6 @@ namespace CarePlanApp
         private void CoreWebView2_WebResourceRequested(object? sender, CoreWebView2WebResourceRequestedEventArgs e)
         {
             WebView2? webView = GetWebView2(sender!);
-            GetNativeAPI(webView!);
             if (webView == null) return;
             // Created before the try so the finally can clean it up even when routing fails.
             // Dispatch does not receive it and reads WebRequestContext.Current instead.
@@ -381,7 +380,7 @@ namespace CarePlanApp
                         request!.SetResponse(new MemoryStream(new UTF8Encoding(false).GetBytes(res?.ToString() ?? string.Empty)), sc, header.ToString());
                         return;
                     }
-                    else if (res is ModelAndView mav /* controller with model */ && mav != null)
+                    else if (res is ModelAndView mav /* controller with model */)
                     {
                         string viewName = mav.ViewName;
                         // A default view takes its name from the controller's ViewAttribute and

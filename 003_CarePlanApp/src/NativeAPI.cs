@@ -218,12 +218,11 @@ namespace CarePlanApp
         {
             using (var batch = new B0022Batch())
             {
-                bool 処理完了 = batch.添付データ取得処理(
+                return batch.添付データ取得処理(
                     受信ID一覧.Split(','),
                     データ格納用フォルダの作成場所のパス,
                     out _, 
                     false);
-                return 処理完了;
             }
         }
 
@@ -603,15 +602,15 @@ namespace CarePlanApp
 
         public virtual string EscapeForListTable(string str, int len, int perLineLength, bool removeLineBreak = true)
         {
-            return CarePlanApp.util.HTMLUtil.EscapeForListTable(str, len, perLineLength, removeLineBreak);
+            return HTMLUtil.EscapeForListTable(str, len, perLineLength, removeLineBreak);
         }
 
         public virtual string EscapeEllipsisMiddleForFileName(string filename)
         {
-            return CarePlanApp.util.HTMLUtil.EscapeEllipsisMiddleForFileName(filename);
+            return HTMLUtil.EscapeEllipsisMiddleForFileName(filename);
         }
 
-        private string? SourceAbsolutePath => _webView?.Source?.AbsolutePath.ToString();
+        private string? SourceAbsolutePath => _webView?.Source?.AbsolutePath;
 
         public string? ViewName { get; set; }
 

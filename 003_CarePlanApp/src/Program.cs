@@ -73,7 +73,7 @@ namespace CarePlanApp {
 						// データベースファイル一覧を読み込み、パッチを適用する
 						var context = web.WebRequestContext.Create();
 						try {
-							CarePlanApp.util.DAOUtil.VersionCheckAndPatch();
+							DAOUtil.VersionCheckAndPatch();
 						} finally {
 							// Cleanup disposes the connection used for patching and pops the
 							// context.
@@ -83,11 +83,11 @@ namespace CarePlanApp {
 						ApplicationConfiguration.Initialize();
 						Application.UseWaitCursor = true;
 						// The local server lives only as long as the main form's message loop.
-						CarePlanApp.api.LocalServer localServer = new CarePlanApp.api.LocalServer();
+						LocalServer localServer = new LocalServer();
 						try {
 							Application.Run(new MainForm());
 						} finally {
-							localServer?.Dispose();
+							localServer.Dispose();
 						}
 					}
 				} catch (Exception e) {

@@ -94,7 +94,7 @@ namespace CarePlanApp.api {
 
                             // The result is the JSON encoding of the value, so a string result
                             // arrives quoted and is decoded again below.
-                            result = await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync(@$"apiVersionCheckResult");
+                            result = await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync("apiVersionCheckResult");
                         }
                     } finally {
                         context.Push();
@@ -104,11 +104,11 @@ namespace CarePlanApp.api {
 
                     try {
                         // スクリプト実行成功時、executeCommand実行前にexecuteCommandからの戻り値領域を初期化する。
-                        await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync(@$"apiVersionCheckResult = null;");
+                        await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync("apiVersionCheckResult = null;");
 
                         // 戻り値領域が初期化されるまで待ちます。
                         // 実行制限時間を超える場合はタイムアウトとしてエラーにします。
-                        while (!(await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync(@$"apiVersionCheckResult")).Equals("null")) {
+                        while (!(await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync("apiVersionCheckResult")).Equals("null")) {
 
                             // タイムアウトチェック
                             if (!StopWatchToJs.Compare()) {
@@ -164,8 +164,6 @@ namespace CarePlanApp.api {
                 } finally {
                     context.Push();
                 }
-                m = null;
-                args = null;
 
             } catch (BatchError ex) {
                 // バッチ処理での例外の場合。
@@ -185,9 +183,8 @@ namespace CarePlanApp.api {
 
                 // Covers a BatchError thrown by the reflected handler, which reaches here as the
                 // InnerException of the invocation exception.
-                if (ex.InnerException != null && ex.InnerException is BatchError) {
+                if (ex.InnerException is BatchError batchError) {
                     // バッチ処理で発生したinner exceptionの場合。
-                    BatchError batchError = (BatchError)ex.InnerException;
                     MessageSource.ErrorMessage? errorMessage = MessageSource.GetErrorMessage(batchError.Code);
                     response.result_message = $"{errorMessage?.メインメッセージ} {errorMessage?.サブメッセージ}";
                     this.log.Error(batchError.ErrorMessage);

@@ -44,7 +44,7 @@ namespace CarePlanApp.common
         /// stream is parsed, which makes JsonDocument.Parse throw when the type is first used.
         /// </summary>
         private static readonly JsonDocument csvfile_format =
-            JsonDocument.Parse(Assembly.GetExecutingAssembly().GetManifestResourceStream(typeof(CarePlanApp.common.AP_FC007).FullName ?? string.Empty) ?? new MemoryStream());
+            JsonDocument.Parse(Assembly.GetExecutingAssembly().GetManifestResourceStream(typeof(AP_FC007).FullName ?? string.Empty) ?? new MemoryStream());
 
 
         public class ファイル名情報
@@ -95,8 +95,7 @@ namespace CarePlanApp.common
                     continue;
                 }
 
-                var value = マッチしたファイル定義.GetProperty("リレーション種別");
-                var リレーション種別 = value.ToString();
+                var リレーション種別 = マッチしたファイル定義.GetProperty("リレーション種別").ToString();
                 入力ファイルのリレーション種別.Add(リレーション種別);
             }
 
@@ -157,10 +156,8 @@ namespace CarePlanApp.common
                     throw new BatchError("ERR-0005-0011");
                 }
 
-                var value = マッチしたファイル定義.GetProperty("リレーション種別");
-                var リレーション種別 = value.ToString();
-                value = マッチしたファイル定義.GetProperty("ファイル種別");
-                var ファイル種別 = value.ToString();
+                var リレーション種別 = マッチしたファイル定義.GetProperty("リレーション種別").ToString();
+                var ファイル種別 = マッチしたファイル定義.GetProperty("ファイル種別").ToString();
                 入力ファイルのリレーション種別集合.Add(リレーション種別);
                 if (入力ファイルのファイル種別集合.Contains(ファイル種別))
                 {

@@ -10,8 +10,8 @@ namespace CarePlanApp.web {
 		public Object? Status { get; set; }
 		public HttpStatusCode StatusCode {
 			get {
-				if (Status is HttpStatusCode) {
-					return (HttpStatusCode)Status;
+				if (Status is HttpStatusCode statusCode) {
+					return statusCode;
 				} else {
 					// Handles an int status by converting it to the enum.
 					return (HttpStatusCode)Enum.ToObject(typeof(HttpStatusCode), Status!);

@@ -28,9 +28,7 @@ namespace CarePlanApp.batch.B0008
 
                 command.ExecuteNonQuery();
 
-                long idx = ((SQLiteConnection)(GetConnection())).LastInsertRowId;
-
-                return idx.ToString();
+                return ((SQLiteConnection)GetConnection()).LastInsertRowId.ToString();
             }
         }
         public void 下書きデータ編集_更新(string 下書きID, string 受信ID, string 送信先事業所番号, string 送信先事業所名称, DateTime 送信日時,

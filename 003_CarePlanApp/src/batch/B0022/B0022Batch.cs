@@ -153,7 +153,7 @@ public class B0022Batch : BaseBatch {
         // An existing name gets a suffix starting at (2), for example "…_A1(2)", then "(3)", until
         // an unused name is found.
         while (Directory.Exists(base_フォルダパス)) {
-            base_フォルダパス = Path.Combine(new string[] { フォルダパス + "(" + (i + 2) + ")" });
+            base_フォルダパス = フォルダパス + "(" + (i + 2) + ")";
             i++;
         }
 

@@ -89,7 +89,7 @@ namespace CarePlanApp.batch.B0059
                     }
                     try
                     {
-                        System.IO.File.WriteAllBytes(一時ファイルパス取得(一時フォルダ, f.file_name), content);
+                        File.WriteAllBytes(一時ファイルパス取得(一時フォルダ, f.file_name), content);
                     }
                     catch (Exception ex)
                     {
@@ -115,7 +115,7 @@ namespace CarePlanApp.batch.B0059
                         }
                         try
                         {
-                            System.IO.File.WriteAllBytes(一時ファイルパス取得(一時フォルダ, f.file_name), content);
+                            File.WriteAllBytes(一時ファイルパス取得(一時フォルダ, f.file_name), content);
                         }
                         catch (Exception ex)
                         {
@@ -183,7 +183,7 @@ namespace CarePlanApp.batch.B0059
                     try
                     {
                         // attachFileCheckの戻り値を保存した変数を初期化する(取得されても取得されなくても<null>が返却される)
-                        await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync($"attachFileCheckResult = null;");
+                        await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync("attachFileCheckResult = null;");
 
                         // attachFileCheckの戻り値を保存した変数が初期化されるのを待つ
                         while (!(await MainForm.Current.ApiNativeAPI.ExecuteScriptAsync("attachFileCheckResult")).Equals("null"))
@@ -280,7 +280,7 @@ namespace CarePlanApp.batch.B0059
                 finally
                 {
                     //ファイルクローズ
-                    foreach (var f in streamList.Cast<System.IO.FileStream>())
+                    foreach (var f in streamList)
                     {
                         f.Dispose();
                     }

@@ -18,8 +18,8 @@ namespace CarePlanApp.batch.B0059
         {
             using (DbCommand command = this.GetConnection().CreateCommand())
             {
-                command.CommandText = $"UPDATE SEND_DATA SET REGIST_DEVICE_NAME = @端末名 WHERE DRAFT_ID = @下書きID";
-                DAOUtil.AddParameterWithValue(command, $"@端末名", 端末名);
+                command.CommandText = "UPDATE SEND_DATA SET REGIST_DEVICE_NAME = @端末名 WHERE DRAFT_ID = @下書きID";
+                DAOUtil.AddParameterWithValue(command, "@端末名", 端末名);
                 DAOUtil.AddParameterWithValue(command, "@下書きID", 下書きID);
                 using (DbDataReader reader = command.ExecuteReader())
                 {

@@ -31,41 +31,26 @@ namespace CarePlanApp.batch.B0071
         {
             BeginLog();
 
-            try
+            // 個人ユーザ自動ログイン
+            using (B0060Batch batch = new B0060Batch())
             {
-                // 個人ユーザ自動ログイン
-                using (B0060Batch batch = new B0060Batch())
+                batch.個人ユーザ自動ログイン(個人ユーザID, 個人ユーザパスワード);
+            }
+
+            using (B0072Batch batch = new B0072Batch())
+            {
+                B0072Batch.Result ret = batch.受信データ取得(受信データ連携情報.receive_target_judgement_category,
+                    受信データ連携情報.send_from_office_number,
+                    受信データ連携情報.send_to_service_code,
+                    受信データ連携情報.target_year_month);
+
+                EndLog();
+
+                return new Result
                 {
-                    batch.個人ユーザ自動ログイン(個人ユーザID, 個人ユーザパスワード);
-                }
-            }
-            catch (BatchError ex)
-            {
-                throw;
-            }
-
-            try
-            {
-                using (B0072Batch batch = new B0072Batch())
-                {
-                    B0072Batch.Result ret = batch.受信データ取得(受信データ連携情報.receive_target_judgement_category,
-                        受信データ連携情報.send_from_office_number,
-                        受信データ連携情報.send_to_service_code,
-                        受信データ連携情報.target_year_month);
-
-                
-                    EndLog();
-
-                    return new Result
-                    {
-                        受信データ = ret.受信データ,
-                        残データ有フラグ = ret.残データ有フラグ
-                    };
-                }
-            }
-            catch (BatchError ex)
-            {
-                throw;
+                    受信データ = ret.受信データ,
+                    残データ有フラグ = ret.残データ有フラグ
+                };
             }
         }
 

@@ -23,7 +23,7 @@ namespace CarePlanApp.batch.B0072
             {
                 command.CommandText = "SELECT RECEIVE_ID FROM RECEIVE_DATA WHERE OPEN_FLAG = FALSE";
 
-                if (送信元事業所番号 != null && 送信元事業所番号 != null && 送信元事業所番号.Length >= 1)
+                if (送信元事業所番号 != null && 送信元事業所番号.Length >= 1)
                 {
                     command.CommandText = command.CommandText + " AND SEND_FROM_OFFICE_ID IN ( ";
 
