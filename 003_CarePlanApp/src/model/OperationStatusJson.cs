@@ -4,60 +4,30 @@ namespace CarePlanApp.model;
 
 public record OperationStatusJson
 {
-    private int _operation_id;
-
     /// <summary>
     /// 運用ID
     /// </summary>
-    public int operation_id
-    {
-        get => _operation_id;
-        set => _operation_id = value;
-    }
-
-    private bool _maintenance_flag;
+    public int operation_id { get; set; }
 
     /// <summary>
     /// メンテナンスフラグ
     /// </summary>
-    public bool maintenance_flag
-    {
-        get => _maintenance_flag;
-        set => _maintenance_flag = value;
-    }
-
-    private string _operation_title;
+    public bool maintenance_flag { get; set; }
 
     /// <summary>
     /// 運用情報タイトル
     /// </summary>
-    public string operation_title
-    {
-        get => _operation_title;
-        set => _operation_title = value;
-    }
-
-    private string _operation_message;
+    public string operation_title { get; set; }
 
     /// <summary>
     /// 運用情報メッセージ
     /// </summary>
-    public string operation_message
-    {
-        get => _operation_message;
-        set => _operation_message = value;
-    }
-
-    private string _operation_add_date;
+    public string operation_message { get; set; }
 
     /// <summary>
     /// 日付
     /// </summary>
-    public string operation_add_date
-    {
-        get => _operation_add_date;
-        set => _operation_add_date = value;
-    }
+    public string operation_add_date { get; set; }
 
     /// <summary>
     /// Parsed on every read with the current culture; an empty string, as left by the constructor,
@@ -71,8 +41,8 @@ public record OperationStatusJson
     public OperationStatusJson()
     {
         // Strings start empty rather than null, so reads see null only if a setter assigns it.
-        _operation_title = string.Empty;
-        _operation_message = string.Empty;
-        _operation_add_date = string.Empty;
+        operation_title = string.Empty;
+        operation_message = string.Empty;
+        operation_add_date = string.Empty;
     }
 }

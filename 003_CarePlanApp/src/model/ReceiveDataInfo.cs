@@ -10,40 +10,20 @@ namespace CarePlanApp.model;
 /// </summary>
 public record ReceiveDataInfo
 {
-    private string _receive_id;
-
     /// <summary>
     /// データ送信ID
     /// </summary>
-    public string RECEIVE_ID
-    {
-        get => _receive_id;
-        set => _receive_id = value;
-    }
-
-    private string _send_from_offce_id;
+    public string RECEIVE_ID { get; set; }
 
     /// <summary>
     /// 送信事業所ID
     /// </summary>
-    public string SEND_FROM_OFFICE_ID
-    {
-        get => _send_from_offce_id;
-        set => _send_from_offce_id = value;
-    }
-
-    private DateTime _receive_date;
+    public string SEND_FROM_OFFICE_ID { get; set; }
 
     /// <summary>
     /// 受信日時
     /// </summary>
-    public DateTime RECEIVE_DATE
-    {
-        get => _receive_date;
-        set => _receive_date = value;
-    }
-
-    private int _resend_receive_notification_flag;
+    public DateTime RECEIVE_DATE { get; set; }
 
     /// <summary>
     /// 受信再通知フラグ
@@ -53,13 +33,7 @@ public record ReceiveDataInfo
     /// <item>9:通知済み</item>
     /// </list>
     /// </summary>
-    public int RESEND_RECEIVE_NOTIFICATION_FLAG
-    {
-        get => _resend_receive_notification_flag;
-        set => _resend_receive_notification_flag = value;
-    }
-
-    private int _open_flag;
+    public int RESEND_RECEIVE_NOTIFICATION_FLAG { get; set; }
 
     /// <summary>
     /// 既読処理を行ったかどうか
@@ -68,13 +42,7 @@ public record ReceiveDataInfo
     /// <item>1:既読</item>
     /// </list>
     /// </summary>
-    public int OPEN_FLAG
-    {
-        get => _open_flag;
-        set => _open_flag = value;
-    }
-
-    private int _open_re_notification_flag;
+    public int OPEN_FLAG { get; set; }
 
     /// <summary>
     /// 既読再通知フラグ
@@ -84,81 +52,41 @@ public record ReceiveDataInfo
     /// <item>9:通知済み</item>
     /// </list>
     /// </summary>
-    public int OPEN_RE_NOTIFICATION_FLAG
-    {
-        get => _open_re_notification_flag;
-        set => _open_re_notification_flag = value;
-    }
-
-    private string _messages;
+    public int OPEN_RE_NOTIFICATION_FLAG { get; set; }
 
     /// <summary>
     /// 連絡事項欄
     /// </summary>
-    public string MESSAGES
-    {
-        get => _messages;
-        set => _messages = value;
-    }
-
-    private string _csv_version;
+    public string MESSAGES { get; set; }
 
     /// <summary>
     /// 様式バージョン
     /// </summary>
-    public string CSV_VERSION
-    {
-        get => _csv_version;
-        set => _csv_version = value;
-    }
-
-    private string _send_from_office_name;
+    public string CSV_VERSION { get; set; }
 
     /// <summary>
     /// 送信事業所名
     /// </summary>
-    public string SEND_FROM_OFFICE_NAME
-    {
-        get => _send_from_office_name;
-        set => _send_from_office_name = value;
-    }
-
-    private string _send_to_service_code;
+    public string SEND_FROM_OFFICE_NAME { get; set; }
 
     /// <summary>
     /// サービスコード
     /// </summary>
-    public string SEND_TO_SERVICE_CODE
-    {
-        get => _send_to_service_code;
-        set => _send_to_service_code = value;
-    }
-
-    private string _send_to_service_name;
+    public string SEND_TO_SERVICE_CODE { get; set; }
 
     /// <summary>
     /// サービス名称
     /// </summary>
-    public string SEND_TO_SERVICE_NAME
-    {
-        get => _send_to_service_name;
-        set => _send_to_service_name = value;
-    }
+    public string SEND_TO_SERVICE_NAME { get; set; }
 
     /// <summary>
     /// Starts empty and the reader constructor never fills it, so file lookups return empty until a
     /// list is assigned.
     /// </summary>
-    private List<ReceiveItemDataInfo> _receiveItemDataInfoList = new();
-
     /// <summary>
     /// 受信データ情報リスト
     /// </summary>
-    public List<ReceiveItemDataInfo> ReceiveItemDataInfoList
-    {
-        get => _receiveItemDataInfoList;
-        set => _receiveItemDataInfoList = value;
-    }
+    public List<ReceiveItemDataInfo> ReceiveItemDataInfoList { get; set; } = new();
 
     /// <summary>
     /// 指定されたインデックスのファイル名を返す。

@@ -1,7 +1,6 @@
 using System;
 using System.Data.Common;
 using System.Runtime.Serialization;
-using System.Text;
 
 namespace CarePlanApp.model
 {
@@ -68,42 +67,6 @@ namespace CarePlanApp.model
             this.HEALTH_TITLE = (string?)reader["HEALTH_TITLE"];
             this.HEALTH_MESSAGE = (string?)reader["HEALTH_MESSAGE"];
             this.HEALTH_ADD_DATE = (DateTime?)reader["HEALTH_ADD_DATE"];
-        }
-
-        /// <inheritdoc/>
-        public override string ToString()
-        {
-            StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append("ServerHealthStatus");
-            stringBuilder.Append(" { ");
-            // PrintMembers always returns true, giving e.g. "ServerHealthStatus { HEALTH_ID = A1,
-            // MAINTENANCE_FLAG = 1, ... }".
-            if (PrintMembers(stringBuilder))
-            {
-                stringBuilder.Append(' ');
-            }
-            stringBuilder.Append('}');
-            return stringBuilder.ToString();
-        }
-
-        /// <inheritdoc/>
-        protected virtual bool PrintMembers(StringBuilder builder)
-        {
-            // Throws InsufficientExecutionStackException instead of overflowing the stack on deep
-            // recursion.
-            System.Runtime.CompilerServices.RuntimeHelpers.EnsureSufficientExecutionStack();
-            builder.Append("HEALTH_ID = ");
-            builder.Append((object?)HEALTH_ID);
-            builder.Append(", MAINTENANCE_FLAG = ");
-            builder.Append(MAINTENANCE_FLAG.ToString());
-            builder.Append(", HEALTH_TITLE = ");
-            builder.Append((object?)HEALTH_TITLE);
-            builder.Append(", HEALTH_MESSAGE = ");
-            builder.Append((object?)HEALTH_MESSAGE);
-            builder.Append(", HEALTH_ADD_DATE = ");
-            // A null date prints as empty text.
-            builder.Append(HEALTH_ADD_DATE.ToString());
-            return true;
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Data.Common;
-using System.Text;
 
 namespace CarePlanApp.model
 {
@@ -29,34 +28,6 @@ namespace CarePlanApp.model
             // since a DBNull value fails these casts.
             this.RECEIVE_ID = (string?)reader["RECEIVE_ID"];
             this.FILE_NAME = (string?)reader["FILE_NAME"];
-        }
-
-        /// <inheritdoc/>
-        public override string ToString()
-        {
-            StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append("TargetReceiveId");
-            stringBuilder.Append(" { ");
-            // PrintMembers always returns true, so a space always precedes the closing brace.
-            if (PrintMembers(stringBuilder))
-            {
-                stringBuilder.Append(' ');
-            }
-            stringBuilder.Append('}');
-            return stringBuilder.ToString();
-        }
-
-        /// <inheritdoc/>
-        protected virtual bool PrintMembers(StringBuilder builder)
-        {
-            // Throws instead of overflowing the stack on deep recursion.
-            System.Runtime.CompilerServices.RuntimeHelpers.EnsureSufficientExecutionStack();
-            builder.Append("RECEIVE_ID = ");
-            builder.Append((object?)RECEIVE_ID);
-
-            builder.Append(", FILE_NAME = ");
-            builder.Append((object?)FILE_NAME);
-            return true;
         }
     }
 }
