@@ -7,7 +7,7 @@ using CarePlanApp.util;
 namespace CarePlanApp.batch.B0089
 {
     /// <summary>
-    /// B0089 - 登録バッチ
+    /// B0089 - サービス名称取得
     /// </summary>
     public class B0089Batch : BaseBatch
     {
